@@ -1,0 +1,11 @@
+using System;
+namespace Neurotec.Biometrics
+{
+	[Serializable]
+	public enum NFMinutiaType
+	{
+		Unknown,
+		End,
+		Bifurcation
+	}
+}

@@ -1,0 +1,611 @@
+using System;
+using System.Runtime.InteropServices;
+using Neurotec.Images;
+
+namespace Neurotec.Biometrics
+{
+	[Serializable]
+	public enum VfeTemplateSize
+	{
+		Small = 0x0,
+		Large = 0x100
+	}
+
+	[Serializable]
+	public enum VfeReturnedImage
+	{
+		None = 0x0,
+		Binarized = 0x1,
+		Skeletonized = 0x2
+	}
+
+	public class VFExtractor : NObject
+	{
+		public const string DllName = "VFExtractor.dll";
+
+		public const ushort ParameterName = 10;
+
+		public const ushort ParameterVersionHigh = 11;
+
+		public const ushort ParameterVersionLow = 12;
+
+		public const ushort ParameterCopyright = 13;
+
+		public const ushort ParameterTemplateSize = 100;
+
+		public const ushort ParameterReturnedImage = 190;
+
+		public const ushort ParameterUseQuality = 900;
+
+		public const ushort ParameterQualityThreshold = 910;
+
+		public const ushort ParameterGeneralizationThreshold = 300;
+
+		public const ushort ParameterGeneralizationMaximalRotation = 301;
+
+		public const ushort ParameterMode = 1000;
+
+		public const uint ModeGeneral = 0x0;
+
+		public const uint ModeDigitalPersonaUareU = 0x64;
+
+		public const uint ModeBiometrikaFX2000 = 0xc8;
+
+		public const uint ModeBiometrikaFX3000 = 0xc9;
+
+		public const uint ModeKeytronicSecureDesktop = 0x12c;
+
+		public const uint ModeIdentixTouchView = 0x190;
+
+		public const uint ModeIdentixDfr2090 = 0x191;
+
+		public const uint ModePreciseBiometrics100CS = 0x1f4;
+
+		public const uint ModeUpekTouchChip = 0x258;
+
+		public const uint ModeIdenticatorTechnologyDF90 = 0x2bc;
+
+		public const uint ModeAuthentecAFS2 = 0x320;
+
+		public const uint ModeAuthentecAes4000 = 0x32a;
+
+		public const uint ModeAuthentecAes2501B = 0x32b;
+
+		public const uint ModeAtmelFingerchip = 0x384;
+
+		public const uint ModeBmfBlp100 = 0x3e8;
+
+		public const uint ModeSecugenHamster = 0x44c;
+
+		public const uint ModeEthentica = 0x4b0;
+
+		public const uint ModeCrossMatchVerifier300 = 0x514;
+
+		public const uint ModeNitgenFingkeyHamster = 0x578;
+
+		public const uint ModeTestechBioI = 0x5dc;
+
+		public const uint ModeDigentIzzix = 0x640;
+
+		public const uint ModeStartekFM200 = 0x6a4;
+
+		public const uint ModeFujitsuMbf200 = 0x708;
+
+		public const uint ModeFutronicFS80 = 0x76c;
+
+		public const uint ModeLighTuningLttC500 = 0x7d0;
+
+		public const uint ModeTacomaCmos = 0x834;
+
+		protected static readonly NGetParameter getParameter = VfeGetParameter;
+
+		protected static readonly NSetParameter setParameter = VfeSetParameter;
+
+		[DllImport("VFExtractor.dll", CharSet = CharSet.Unicode)]
+		private static extern int VfeGetInfo(NLibraryInfo value);
+
+		[DllImport("VFExtractor.dll")]
+		private static extern bool VfeIsRegistered();
+
+		[DllImport("VFExtractor.dll")]
+		private static extern int VfeCopyParameters(IntPtr hDstExtractor, IntPtr hSrcExtractor);
+
+		[DllImport("VFExtractor.dll")]
+		private static extern int VfeMakeFingerCellTemplateUnpacked(IntPtr hRecord, bool makeSmallTemplate, out IntPtr hFncRecord);
+
+		private static IntPtr Create()
+		{
+			IntPtr handle;
+			NResult.Check(VfeCreate(out handle));
+			return handle;
+		}
+
+		[DllImport("VFExtractor.dll")]
+		private static extern int VfeCreate(out IntPtr hExtractor);
+
+		[DllImport("VFExtractor.dll")]
+		private static extern int VfeFree(IntPtr hExtractor);
+
+		[DllImport("VFExtractor.dll")]
+		private static extern int VfeReset(IntPtr hExtractor);
+
+		[DllImport("VFExtractor.dll")]
+		private static extern int VfeGetMaxTemplateSize(IntPtr hExtractor, out UIntPtr pSize);
+
+		[DllImport("VFExtractor.dll")]
+		private static extern int VfeExtract(IntPtr hExtractor, ushort width, ushort height, UIntPtr stride, ushort horzResolution, ushort vertResolution, IntPtr pixels, NFPosition position, NFImpressionType impressionType, IntPtr buffer, UIntPtr bufferSize, out UIntPtr size);
+
+		[DllImport("VFExtractor.dll")]
+		private static extern int VfeExtractFromImage(IntPtr hExtractor, IntPtr hImage, NFPosition position, NFImpressionType impressionType, IntPtr buffer, UIntPtr bufferSize, out UIntPtr size);
+
+		[DllImport("VFExtractor.dll")]
+		private static extern int VfeExtractUnpacked(IntPtr hExtractor, ushort width, ushort height, UIntPtr stride, ushort horzResolution, ushort vertResolution, IntPtr pixels, NFPosition position, NFImpressionType impressionType, out IntPtr hRecord);
+
+		[DllImport("VFExtractor.dll")]
+		private static extern int VfeExtractUnpackedFromImage(IntPtr hExtractor, IntPtr hImage, NFPosition position, NFImpressionType impressionType, out IntPtr hRecord);
+
+		[DllImport("VFExtractor.dll")]
+		private static extern int VfeGeneralizeUnpacked(IntPtr hExtractor, int templateCount, [In] IntPtr[] templates, [In] UIntPtr[] templateSizes, out IntPtr hRecord, out int baseTemplateIndex);
+
+		[DllImport("VFExtractor.dll")]
+		private static extern int VfeGeneralize(IntPtr hExtractor, int templateCount, [In] IntPtr[] templates, [In] UIntPtr[] templateSizes, IntPtr buffer, UIntPtr bufferSize, out UIntPtr size, out int baseTemplateIndex);
+
+		[DllImport("VFExtractor.dll", CharSet = CharSet.Unicode)]
+		private static extern int VfeGetParameter(IntPtr hExtractor, uint parameterId, IntPtr pValue);
+
+		[DllImport("VFExtractor.dll", CharSet = CharSet.Unicode)]
+		private static extern int VfeSetParameter(IntPtr hExtractor, uint parameterId, IntPtr pValue);
+
+		public static NLibraryInfo GetInfo()
+		{
+			return NLibraryInfo.Retrieve(VfeGetInfo);
+		}
+
+		public static void CopyParameters(VFExtractor sourceExtractor, VFExtractor destinationExtractor)
+		{
+			if (sourceExtractor == null)
+			{
+				throw new ArgumentNullException("sourceExtractor");
+			}
+			if (destinationExtractor == null)
+			{
+				throw new ArgumentNullException("destinationExtractor");
+			}
+			NResult.Check(VfeCopyParameters(destinationExtractor.Handle, sourceExtractor.Handle));
+			GC.KeepAlive(sourceExtractor);
+			GC.KeepAlive(destinationExtractor);
+		}
+
+		public static object GetStaticParameter(ushort parameterId)
+		{
+			return NParameters.GetValue(IntPtr.Zero, parameterId, getParameter);
+		}
+
+		public static void SetStaticParameter(ushort parameterId, object value)
+		{
+			NParameters.SetValue(IntPtr.Zero, parameterId, value, getParameter, setParameter);
+		}
+
+		public static NFRecord MakeFingerCellTemplateUnpacked(NFRecord record, bool makeSmallTemplate)
+		{
+			if (record == null)
+			{
+				throw new ArgumentNullException("record");
+			}
+			IntPtr handle;
+			NResult.Check(VfeMakeFingerCellTemplateUnpacked(record.Handle, makeSmallTemplate, out handle));
+			return NFRecord.FromHandle(handle);
+		}
+
+		public static bool IsRegistered
+		{
+			get
+			{
+				return VfeIsRegistered();
+			}
+		}
+
+		public VFExtractor()
+			: base(Create(), true)
+		{
+		}
+
+		protected override void FreeHandle(IntPtr handle)
+		{
+			VfeFree(handle);
+		}
+
+		public void Reset()
+		{
+			NResult.Check(VfeReset(base.Handle));
+			GC.KeepAlive(this);
+		}
+
+		public int GetMaxTemplateSize()
+		{
+			UIntPtr size;
+			NResult.Check(VfeGetMaxTemplateSize(base.Handle, out size));
+			GC.KeepAlive(this);
+			return (int)size.ToUInt32();
+		}
+
+		public int Extract(ushort width, ushort height, uint stride, ushort horzResolution, ushort vertResolution, IntPtr pixels, NFPosition position, NFImpressionType impressionType, IntPtr buffer, int bufferSize)
+		{
+			if (bufferSize < 0)
+			{
+				throw new ArgumentOutOfRangeException("bufferSize", bufferSize, "Buffer size is less than zero");
+			}
+			UIntPtr size;
+			NResult.Check(VfeExtract(base.Handle, width, height, new UIntPtr(stride), horzResolution, vertResolution, pixels, position, impressionType, buffer, new UIntPtr((uint)bufferSize), out size));
+			GC.KeepAlive(this);
+			return (int)size.ToUInt32();
+		}
+
+		public int Extract(ushort width, ushort height, uint stride, ushort horzResolution, ushort vertResolution, IntPtr pixels, NFPosition position, NFImpressionType impressionType, byte[] buffer)
+		{
+			if (buffer == null)
+			{
+				throw new ArgumentNullException("buffer");
+			}
+			GCHandle gCHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+			try
+			{
+				return Extract(width, height, stride, horzResolution, vertResolution, pixels, position, impressionType, gCHandle.AddrOfPinnedObject(), buffer.Length);
+			}
+			finally
+			{
+				gCHandle.Free();
+			}
+		}
+
+		public byte[] Extract(ushort width, ushort height, uint stride, ushort horzResolution, ushort vertResolution, IntPtr pixels, NFPosition position, NFImpressionType impressionType)
+		{
+			NFRecord nFRecord = ExtractUnpacked(width, height, stride, horzResolution, vertResolution, pixels, position, impressionType);
+			if (nFRecord == null)
+			{
+				return null;
+			}
+			try
+			{
+				return nFRecord.Save();
+			}
+			finally
+			{
+				nFRecord.Dispose();
+			}
+		}
+
+		public int Extract(NGrayscaleImage image, NFPosition position, NFImpressionType impressionType, IntPtr buffer, int bufferSize)
+		{
+			if (image == null)
+			{
+				throw new ArgumentNullException("image");
+			}
+			if (bufferSize < 0)
+			{
+				throw new ArgumentOutOfRangeException("bufferSize", bufferSize, "Buffer size is less than zero");
+			}
+			UIntPtr size;
+			NResult.Check(VfeExtractFromImage(base.Handle, image.Handle, position, impressionType, buffer, new UIntPtr((uint)bufferSize), out size));
+			GC.KeepAlive(this);
+			GC.KeepAlive(image);
+			return (int)size.ToUInt32();
+		}
+
+		public int Extract(NGrayscaleImage image, NFPosition position, NFImpressionType impressionType, byte[] buffer)
+		{
+			if (buffer == null)
+			{
+				throw new ArgumentNullException("buffer");
+			}
+			GCHandle gCHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+			try
+			{
+				return Extract(image, position, impressionType, gCHandle.AddrOfPinnedObject(), buffer.Length);
+			}
+			finally
+			{
+				gCHandle.Free();
+			}
+		}
+
+		public byte[] Extract(NGrayscaleImage image, NFPosition position, NFImpressionType impressionType)
+		{
+			NFRecord nFRecord = ExtractUnpacked(image, position, impressionType);
+			if (nFRecord == null)
+			{
+				return null;
+			}
+			try
+			{
+				return nFRecord.Save();
+			}
+			finally
+			{
+				nFRecord.Dispose();
+			}
+		}
+
+		public NFRecord ExtractUnpacked(ushort width, ushort height, uint stride, ushort horzResolution, ushort vertResolution, IntPtr pixels, NFPosition position, NFImpressionType impressionType)
+		{
+			IntPtr handle;
+			NResult.Check(VfeExtractUnpacked(base.Handle, width, height, new UIntPtr(stride), horzResolution, vertResolution, pixels, position, impressionType, out handle));
+			GC.KeepAlive(this);
+			if (handle != IntPtr.Zero)
+			{
+				return NFRecord.FromHandle(handle);
+			}
+			return null;
+		}
+
+		public NFRecord ExtractUnpacked(NGrayscaleImage image, NFPosition position, NFImpressionType impressionType)
+		{
+			if (image == null)
+			{
+				throw new ArgumentNullException("image");
+			}
+			IntPtr handle;
+			NResult.Check(VfeExtractUnpackedFromImage(base.Handle, image.Handle, position, impressionType, out handle));
+			GC.KeepAlive(this);
+			GC.KeepAlive(image);
+			if (handle != IntPtr.Zero)
+			{
+				return NFRecord.FromHandle(handle);
+			}
+			return null;
+		}
+
+		public NFRecord GeneralizeUnpacked(IntPtr[] templates, int[] templateSizes, out int baseTemplateIndex)
+		{
+			if (templates == null)
+			{
+				templates = new IntPtr[0];
+			}
+			if (templateSizes == null)
+			{
+				templateSizes = new int[0];
+			}
+			int num = templates.Length;
+			if (num != templateSizes.Length)
+			{
+				throw new ArgumentException("templates and templateSizes lengths do not match");
+			}
+			UIntPtr[] array = new UIntPtr[num];
+			for (int i = 0; i != num; i++)
+			{
+				array[i] = new UIntPtr((uint)templateSizes[i]);
+			}
+			IntPtr handle;
+			NResult.Check(VfeGeneralizeUnpacked(base.Handle, num, templates, array, out handle, out baseTemplateIndex));
+			GC.KeepAlive(this);
+			if (handle != IntPtr.Zero)
+			{
+				return NFRecord.FromHandle(handle);
+			}
+			return null;
+		}
+
+		public NFRecord GeneralizeUnpacked(byte[][] templates, out int baseTemplateIndex)
+		{
+			if (templates == null)
+			{
+				templates = new byte[0][];
+			}
+			int num = templates.Length;
+			GCHandle[] array = new GCHandle[num];
+			IntPtr[] array2 = new IntPtr[num];
+			int[] array3 = new int[num];
+			for (int i = 0; i != num; i++)
+			{
+				if (templates[i] == null)
+				{
+					throw new ArgumentException();
+				}
+				array[i] = GCHandle.Alloc(templates[i], GCHandleType.Pinned);
+				array2[i] = array[i].AddrOfPinnedObject();
+				array3[i] = templates[i].Length;
+			}
+			try
+			{
+				return GeneralizeUnpacked(array2, array3, out baseTemplateIndex);
+			}
+			finally
+			{
+				for (int j = 0; j != num; j++)
+				{
+					array[j].Free();
+				}
+			}
+		}
+
+		public int Generalize(IntPtr[] templates, int[] templateSizes, IntPtr buffer, int bufferSize, out int baseTemplateIndex)
+		{
+			if (templates == null)
+			{
+				templates = new IntPtr[0];
+			}
+			if (templateSizes == null)
+			{
+				templateSizes = new int[0];
+			}
+			int num = templates.Length;
+			if (num != templateSizes.Length)
+			{
+				throw new ArgumentException("templates and templateSizes lengths do not match");
+			}
+			UIntPtr[] array = new UIntPtr[num];
+			for (int i = 0; i != num; i++)
+			{
+				array[i] = new UIntPtr((uint)templateSizes[i]);
+			}
+			UIntPtr size;
+			NResult.Check(VfeGeneralize(base.Handle, num, templates, array, buffer, new UIntPtr((uint)bufferSize), out size, out baseTemplateIndex));
+			GC.KeepAlive(this);
+			return (int)size.ToUInt32();
+		}
+
+		public int Generalize(byte[][] templates, IntPtr buffer, int bufferSize, out int baseTemplateIndex)
+		{
+			if (templates == null)
+			{
+				templates = new byte[0][];
+			}
+			int num = templates.Length;
+			GCHandle[] array = new GCHandle[num];
+			IntPtr[] array2 = new IntPtr[num];
+			int[] array3 = new int[num];
+			for (int i = 0; i != num; i++)
+			{
+				if (templates[i] == null)
+				{
+					throw new ArgumentException();
+				}
+				array[i] = GCHandle.Alloc(templates[i], GCHandleType.Pinned);
+				array2[i] = array[i].AddrOfPinnedObject();
+				array3[i] = templates[i].Length;
+			}
+			try
+			{
+				return Generalize(array2, array3, buffer, bufferSize, out baseTemplateIndex);
+			}
+			finally
+			{
+				for (int j = 0; j != num; j++)
+				{
+					array[j].Free();
+				}
+			}
+		}
+
+		public int Generalize(byte[][] templates, byte[] buffer, out int baseTemplateIndex)
+		{
+			if (buffer == null)
+			{
+				throw new ArgumentNullException("buffer");
+			}
+			GCHandle gCHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+			try
+			{
+				return Generalize(templates, gCHandle.AddrOfPinnedObject(), buffer.Length, out baseTemplateIndex);
+			}
+			finally
+			{
+				gCHandle.Free();
+			}
+		}
+
+		public byte[] Generalize(byte[][] templates, out int baseTemplateIndex)
+		{
+			NFRecord nFRecord = GeneralizeUnpacked(templates, out baseTemplateIndex);
+			if (nFRecord == null)
+			{
+				return null;
+			}
+			try
+			{
+				return nFRecord.Save();
+			}
+			finally
+			{
+				nFRecord.Dispose();
+			}
+		}
+
+		public object GetParameter(ushort parameterId)
+		{
+			object value = NParameters.GetValue(base.Handle, parameterId, getParameter);
+			GC.KeepAlive(this);
+			return value;
+		}
+
+		public void SetParameter(ushort parameterId, object value)
+		{
+			NParameters.SetValue(base.Handle, parameterId, value, getParameter, setParameter);
+			GC.KeepAlive(this);
+		}
+
+		public VfeTemplateSize TemplateSize
+		{
+			get
+			{
+				return (VfeTemplateSize)(int)GetParameter(100);
+			}
+			set
+			{
+				SetParameter(100, (int)value);
+			}
+		}
+
+		public VfeReturnedImage ReturnedImage
+		{
+			get
+			{
+				return (VfeReturnedImage)(int)GetParameter(190);
+			}
+			set
+			{
+				SetParameter(190, (int)value);
+			}
+		}
+
+		public uint Mode
+		{
+			get
+			{
+				return (uint)GetParameter(1000);
+			}
+			set
+			{
+				SetParameter(1000, value);
+			}
+		}
+
+		public bool UseQuality
+		{
+			get
+			{
+				return (bool)GetParameter(900);
+			}
+			set
+			{
+				SetParameter(900, value);
+			}
+		}
+
+		public byte QualityThreshold
+		{
+			get
+			{
+				return (byte)GetParameter(910);
+			}
+			set
+			{
+				SetParameter(910, value);
+			}
+		}
+
+		public int GeneralizationThreshold
+		{
+			get
+			{
+				return (int)GetParameter(300);
+			}
+			set
+			{
+				SetParameter(300, value);
+			}
+		}
+
+		public byte GeneralizationMaximalRotation
+		{
+			get
+			{
+				return (byte)GetParameter(301);
+			}
+			set
+			{
+				SetParameter(301, value);
+			}
+		}
+	}
+}

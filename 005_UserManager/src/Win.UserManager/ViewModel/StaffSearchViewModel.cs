@@ -1,0 +1,12 @@
+using UserManager.Model;
+using UserManager.ViewModel;
+
+namespace UserManager.ViewModel
+{
+    public class StaffSearchViewModel : ViewModelBase
+    {
+        public StaffSearchViewModel()
+        {
+        }
+    }
+}

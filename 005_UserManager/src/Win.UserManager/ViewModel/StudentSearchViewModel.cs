@@ -1,0 +1,9 @@
+namespace UserManager.ViewModel
+{
+    public class StudentSearchViewModel : ViewModelBase
+    {
+        public StudentSearchViewModel()
+        {
+        }
+    }
+}

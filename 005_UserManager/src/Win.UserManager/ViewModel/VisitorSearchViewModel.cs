@@ -1,0 +1,9 @@
+namespace UserManager.ViewModel
+{
+    public class VisitorSearchViewModel : ViewModelBase
+    {
+        public VisitorSearchViewModel()
+        {
+        }
+    }
+}
