@@ -57,6 +57,7 @@ namespace Fenlaza.IEngine
 	public enum IEngineExceptionCode : int
 	{
 		NoError = 0,
+		Ok = 0,
 		BadParam = 1101,
 		NoFingerprint = 1102,
 		DbOpen = 1111,
@@ -253,6 +254,7 @@ namespace Fenlaza.IEngine
 		ANSI = 2,
 		ISO = 3,
 		ANSI_PLUS = 4,
-		ISO_PLUS = 5
+		ISO_PLUS = 5,
+		ISO19794_2_2011 = 6
 	}
 }

@@ -2135,7 +2135,7 @@ namespace Fenlaza.IEngine
 				{
 					IDKitVersion version = Wrapper.GetVersionInfo();
 
-					return new Version(version.Major, version.Minor);
+					return new Version((int)version.Major, (int)version.Minor);
 				}
 			}
 		}

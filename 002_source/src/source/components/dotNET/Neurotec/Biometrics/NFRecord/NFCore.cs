@@ -1,0 +1,11 @@
+using System;
+namespace Neurotec.Biometrics
+{
+	[Serializable]
+	public struct NFCore
+	{
+		public ushort X;
+		public ushort Y;
+		public int Direction;
+	}
+}

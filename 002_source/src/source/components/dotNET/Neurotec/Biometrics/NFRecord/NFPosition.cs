@@ -1,0 +1,9 @@
+using System;
+namespace Neurotec.Biometrics
+{
+	[Serializable]
+	public enum NFPosition
+	{
+		Unknown = 0
+	}
+}
