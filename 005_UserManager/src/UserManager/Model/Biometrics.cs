@@ -1,6 +1,5 @@
 using SecuGen.FDxSDKPro.Windows;
 using LiveRegister;
-using LiveRegisterDb;
 
 namespace UserManager.Model
 {

@@ -45,7 +45,7 @@ namespace UserManager.Model
 
         public List<EntityBase> LinkedEntities { get; init; } = new List<EntityBase>();
 
-        public EntityBase(string id, string name, int sortOrder)
+        public EntityBase(string id, string name, int sortOrder = 0)
         {
             this.Id = id;
             this.Name = name;

@@ -4,16 +4,12 @@ using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Windows.Media.Imaging;
 using System.Windows.Input;
-using UserManager.Classes;
 using UserManager.Model;
 using UserManager.View;
-using UserManager.Report;
 using SecuGen.FDxSDKPro.Windows;
 using Fenlaza.IEngine;
 using static UserManager.Model.LiveRegisterDb;
 using System.Threading.Tasks;
-using static UserManager.ClientBiometrics.BioAuthBase;
-using UserManager.ClientBiometrics;
 using System.Diagnostics.Contracts;
 
 namespace UserManager.ViewModel

@@ -1,0 +1,7 @@
+namespace UserManager.Model
+{
+    public class ModelBase
+    {
+        public string LastError { get; protected set; } = "";
+    }
+}
