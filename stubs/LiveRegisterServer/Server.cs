@@ -32,6 +32,7 @@ public sealed class Server : IDisposable
                 while (true)
                 {
                     var c = l.AcceptTcpClient();
+                    c.NoDelay = true; // each packet is written as header then body: no 40 ms wait on delayed ACKs
                     lock (clients) clients.Add(c);
                     new Thread(() => Serve(c)) { IsBackground = true }.Start(); // blocking reads: own threads, not the pool
                 }

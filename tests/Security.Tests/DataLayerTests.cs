@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Security.Tests
 {
+    [Collection("Database")]
     public class DataLayerTests
     {
         // A loopback port that drops every connection (a closed port fails the same way, but only after the 15 s connect timeout)
