@@ -24,6 +24,7 @@ internal class Store
     static readonly string[] Modules = { "CashlessCatering", "LessonRegistration", "LunchEntitlements", "PFA_Enabled", "PhotoCapture", "STAFF_Registration" };
     const string SearchCols = "PersonId i,PersonType c1,LastName n40,FirstName n40,Active n15,Title n15,Username n25,NCYear n15,GroupName n50,VisitorType n50,Source n15,MISId n40,PhotoStatus c1,BioStatus n1,CardStatus n1,PinStatus n1";
     readonly Dictionary<string, List<Row>> tabs = new(CI);
+    readonly Dictionary<List<Row>, int> ids = new();
     readonly Dictionary<string, string?> sv = new(CI), schema = new(CI);
     public string Database = "LiveRegister";
 
@@ -79,7 +80,8 @@ internal class Store
     static List<ResultSet> One(string spec, IEnumerable<object?[]> rows) => new() { Rs(spec, rows) };
     static List<ResultSet> Valid(bool bad, string msg) => One("ValidationResult n200", new[] { R(bad ? msg : "") });
     static Row Add(List<Row> l, Row r) { l.Add(r); return r; }
-    static int Next(List<Row> l, string c) => l.Select(r => I(r, c) ?? 0).DefaultIfEmpty(0).Max() + 1;
+    // an identity: the last id given per table, never handed out again after a delete
+    int Next(List<Row> l, string c) => ids[l] = Math.Max(ids.GetValueOrDefault(l), l.Select(r => I(r, c) ?? 0).DefaultIfEmpty(0).Max()) + 1;
     static void Copy(Row r, Row p, string map) { foreach (var x in map.Split(',')) { var kv = x.Split('='); r[kv[0]] = p.GetValueOrDefault(kv[^1]); } }
     static string DefKey(string pt) => pt == "S" ? "DefIPinReg" : pt == "T" ? "DefStaffIPinReg" : "DefVisitorIPinReg";
 
@@ -460,9 +462,6 @@ internal class Store
                     R(N(r, "LastName"), N(r, "FirstName"), N(r, "Title"), G(r, "ValidFrom"), G(r, "ValidTo"), I(r, "VisitorType") ?? 0, S(r, "Gender") ?? "U", S(r, "CRBChecked") ?? "N", Z(r, "Organisation")) });
             }
 
-            case "UM_PersonDisplayName":
-                return One("DisplayName n200", new[] { R(DisplayName(pt, pid)) });
-
             case "UM_BiometricAudit":
             {
                 var rows = (Has("AUDIT_BiometricTemplates") ? T("AUDIT_BiometricTemplates") : new()).Where(a => Own(a, pt, pid))
@@ -538,7 +537,7 @@ internal class Store
                     "MIS Id" => t == "S" ? ["MISId"] : t == "T" ? ["MISStaffId"] : [],
                     _ => []
                 };
-                var hits = PT.Where(_ => v != "").SelectMany(kv => T(kv.Value.Tab).Where(r => Cols(kv.Key).Any(c => Eq(S(r, c) ?? "", v))).Select(r => (t: kv.Key, r, id: I(r, kv.Value.Id))));
+                var hits = PT.Where(_ => v.TrimEnd() != "").SelectMany(kv => T(kv.Value.Tab).Where(r => Cols(kv.Key).Any(c => Eq(S(r, c) ?? "", v))).Select(r => (t: kv.Key, r, id: I(r, kv.Value.Id))));
                 return One("PersonType c1,PersonId i,DisplayName n400", hits.OrderBy(h => N(h.r, "LastName"), CI).ThenBy(h => N(h.r, "FirstName"), CI).Select(h => R(h.t, h.id, DisplayName(h.t, h.id))));
             }
 

@@ -546,6 +546,7 @@ namespace UserManager.ViewModel
             Model.LRResultAsync CompleteTasks = new Model.LRResultAsync();
             if (AutoClose) CompleteTasks.AddTask(AutoCloseAsync());
             if (ReloadBioDetails && Person != null) CompleteTasks.AddTask(Person.ReloadBioDetailsAsync());
+            if (IdentifiedPerson != null) CompleteTasks.AddTask(_userManager.ShowPersonInEditPanel(IdentifiedPerson));
             await CompleteTasks.AwaitResults();
         }
         private async Task<Model.LRResult> AutoCloseAsync()
