@@ -52,33 +52,60 @@ namespace UserManager.Model
         public bool ValidateMatchingModes()
         {
             Errors.Clear();
-            var levels = LiveRegisterDb.Server.LoadEnrolmentSecurityLevels();
-            if (!levels.Success || levels.ReturnValue == null) return SetErrors("Failed To Load Enrolment Security Levels", levels.Error);
-            if (!levels.ReturnValue.Exists(l => l.IsDefault)) return SetErrors("No Default Enrolment Security Level");
-            var level = levels.ReturnValue.Find(l => l.IsDefault);
-            Device.ImageQuality = ImageQuality = level.ImageQuality;
-            Device.EnrolSecLevel = EnrolSecLevel = level.EnrolSecLevel;
-            Device.VerifySecLevel = VerifySecLevel = level.VerifySecLevel;
+            LRResult<List<EnrolmentSecurityLevel>> levels = LiveRegisterDb.Server.LoadEnrolmentSecurityLevels();
+            if (!levels.Success || levels.ReturnValue == null)
+            {
+                SetErrors("Failed To Load Enrolment Security Levels", levels.Error);
+                return false;
+            }
+            EnrolmentSecurityLevel? level = levels.ReturnValue.Find(l => l.IsDefault);
+            if (level == null)
+            {
+                SetErrors("No Default Enrolment Security Level");
+                return false;
+            }
+            ImageQuality = level.ImageQuality;
+            EnrolSecLevel = level.EnrolSecLevel;
+            VerifySecLevel = level.VerifySecLevel;
+            Device.ImageQuality = ImageQuality;
+            Device.EnrolSecLevel = EnrolSecLevel;
+            Device.VerifySecLevel = VerifySecLevel;
             Device.CaptureTimeout = level.CaptureTimeout;
 
             if (Modes.Count == 0)
             {
-                var settings = LiveRegisterDb.Server.LoadEnrolmentSettings();
-                if (!settings.Success || settings.ReturnValue == null) return SetErrors("Failed To Load Enrolment Settings", settings.Error);
+                LRResult<List<EnrolmentSetting>> settings = LiveRegisterDb.Server.LoadEnrolmentSettings();
+                if (!settings.Success || settings.ReturnValue == null)
+                {
+                    SetErrors("Failed To Load Enrolment Settings", settings.Error);
+                    return false;
+                }
                 VFMatchingEngine? vfEngine = null;  // VF and FC templates come from one extraction
-                foreach (var setting in settings.ReturnValue)
+                foreach (EnrolmentSetting setting in settings.ReturnValue)
                 {
                     if (setting.Code == "VF" || setting.Code == "FC" || setting.Code == "CF")
-                        Modes.Add(new MatchingMode(setting.Code, setting.Id, setting.IsEncrypted, true, vfEngine ??= new VFMatchingEngine(), this));
+                    {
+                        if (vfEngine == null) vfEngine = new VFMatchingEngine();
+                        Modes.Add(new MatchingMode(setting.Code, setting.Id, setting.IsEncrypted, true, vfEngine, this));
+                    }
                     else if (setting.Code == "IV")
+                    {
                         Modes.Add(new MatchingMode(setting.Code, setting.Id, setting.IsEncrypted, true, new IVMatchingEngine(), this));
+                    }
                     else
+                    {
                         Modes.Add(new MatchingMode(setting.Code, setting.Id, setting.IsEncrypted, false, new UnsupportedMatchingEngine(), this));
+                    }
                 }
             }
 
             Modes.ForEach(mode => mode.Engine.MatchingLevel = mode.Engine is IVMatchingEngine ? level.IVSimilarity : level.NTThreshold);
-            return Modes.Exists(mode => mode.Supported) || SetErrors("No Supported Matching Modes");
+            if (!Modes.Exists(mode => mode.Supported))
+            {
+                SetErrors("No Supported Matching Modes");
+                return false;
+            }
+            return true;
         }
 
         public bool DeviceConnected()
@@ -169,12 +196,16 @@ namespace UserManager.Model
                 if (person != null)
                 {
                     result.SetSuccesses(mode.Errors);
-                    results.IdentifiedPerson ??= person;
+                    if (results.IdentifiedPerson == null) results.IdentifiedPerson = person;
                 }
                 else if (mode.Errors.Count > 0)
+                {
                     result.SetFailures(mode.Errors);
+                }
                 else
+                {
                     continue;  // mode does not identify (FC) or has no templates
+                }
                 results.AddResult(result);
             }
             if (results.IdentifiedPerson == null)
@@ -229,10 +260,9 @@ namespace UserManager.Model
             InstructionEventHandler?.Invoke(this, new InstructionEventArgs(messages));
         }
 
-        private bool SetErrors(params string[] errors)
+        private void SetErrors(params string[] errors)
         {
             Errors.AddRange(errors);
-            return false;
         }
     }
 }

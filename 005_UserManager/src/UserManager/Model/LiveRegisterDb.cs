@@ -34,75 +34,152 @@ namespace UserManager.Model
         public LREntityList<PersonTypeEntity> PersonTypes { get; private set; } = new LREntityList<PersonTypeEntity>();
         public List<PersonPreview> FilteredPeople { get; private set; } = new List<PersonPreview>();
 
-        public bool CashlessEnabled => Flag(EntityBase.ModuleInfo, "CashlessCatering");
-        public bool PFAEnabled => Flag(EntityBase.ModuleInfo, "PFA_Enabled");
-        public bool StaffEnabled => Flag(EntityBase.ModuleInfo, "STAFF_Registration");
-        public bool MealsEnabled => Flag(EntityBase.ModuleInfo, "LunchEntitlements");
-        public bool FSBSchemaExists => Flag(EntityBase.DBSchemaInfo, "FreeBreakfast");
-        public bool CardHistorySchemaExists => Flag(EntityBase.DBSchemaInfo, "HIST_CardSerialNb");
-        public bool BioAuditSchemaExists => Flag(EntityBase.DBSchemaInfo, "AUDIT_BiometricTemplates");
+        public bool CashlessEnabled { get { return Flag(EntityBase.ModuleInfo, "CashlessCatering"); } }
+        public bool PFAEnabled { get { return Flag(EntityBase.ModuleInfo, "PFA_Enabled"); } }
+        public bool StaffEnabled { get { return Flag(EntityBase.ModuleInfo, "STAFF_Registration"); } }
+        public bool MealsEnabled { get { return Flag(EntityBase.ModuleInfo, "LunchEntitlements"); } }
+        public bool FSBSchemaExists { get { return Flag(EntityBase.DBSchemaInfo, "FreeBreakfast"); } }
+        public bool CardHistorySchemaExists { get { return Flag(EntityBase.DBSchemaInfo, "HIST_CardSerialNb"); } }
+        public bool BioAuditSchemaExists { get { return Flag(EntityBase.DBSchemaInfo, "AUDIT_BiometricTemplates"); } }
 
-        private bool Flag(string type, string name) => StaticCache.TryGetValue(type, out var list) && list.Any(e => e.Name == name && e.Id == "Y");
+        private bool Flag(string type, string name)
+        {
+            LREntityList<EntityBase>? list;
+            if (StaticCache.TryGetValue(type, out list))
+            {
+                return list.Exists(e => e.Name == name && e.Id == "Y");
+            }
+            return false;
+        }
 
         #region Reading helpers
 
         // Runs the named command on a new connection: row is called for each row of the first result set (null = no result set)
         private static LRResult Exec(string connectionString, string proc, Action<IDataRecord>? row, params (string, object?)[] values)
         {
-            var result = new LRResult();
+            LRResult Result = new LRResult();
             try
             {
-                using var connection = new SqlConnection(connectionString);
-                connection.Open();
-                using var command = PseudoProcedures.GetCommand(proc, connection, values);
-                if (row == null)
-                    command.ExecuteNonQuery();
-                else
+                using (SqlConnection connection = new SqlConnection(connectionString))
                 {
-                    using var reader = command.ExecuteReader();
-                    while (reader.Read())
-                        row(reader);
+                    connection.Open();
+                    using (SqlCommand command = PseudoProcedures.GetCommand(proc, connection, values))
+                    {
+                        if (row == null)
+                        {
+                            command.ExecuteNonQuery();
+                        }
+                        else
+                        {
+                            using (SqlDataReader reader = command.ExecuteReader())
+                            {
+                                while (reader.Read())
+                                {
+                                    row(reader);
+                                }
+                            }
+                        }
+                    }
                 }
             }
             catch (Exception e)
             {
-                result.SetError(e.Message);
+                Result.SetError(e.Message);
             }
-            return result;
+            return Result;
         }
 
-        private LRResult Exec(string proc, Action<IDataRecord>? row, params (string, object?)[] values) => Exec(_connectionString, proc, row, values);
+        private LRResult Exec(string proc, Action<IDataRecord>? row, params (string, object?)[] values)
+        {
+            return Exec(_connectionString, proc, row, values);
+        }
 
         private LRResult<List<T>> Query<T>(string proc, Func<IDataRecord, T> map, params (string, object?)[] values)
         {
-            var list = new List<T>();
-            var result = new LRResult<List<T>>();
-            result.AddResult(Exec(proc, r => list.Add(map(r)), values));
-            if (result.Success)
-                result.ReturnValue = list;
-            return result;
+            List<T> list = new List<T>();
+            LRResult<List<T>> Result = new LRResult<List<T>>();
+            Result.AddResult(Exec(proc, r => list.Add(map(r)), values));
+            if (Result.Success)
+            {
+                Result.ReturnValue = list;
+            }
+            return Result;
         }
 
-        private static string S(IDataRecord r, string c) => r[c] is DBNull ? "" : Convert.ToString(r[c]) ?? "";
-        private static string? NS(IDataRecord r, string c) => r[c] is DBNull ? null : Convert.ToString(r[c]);
-        private static int I(IDataRecord r, string c) => r[c] is DBNull ? 0 : Convert.ToInt32(r[c]);
-        private static int? NI(IDataRecord r, string c) => r[c] is DBNull ? null : Convert.ToInt32(r[c]);
-        private static DateTime? ND(IDataRecord r, string c) => r[c] is DBNull ? null : Convert.ToDateTime(r[c]);
-        private static byte[] B(IDataRecord r, string c) => r[c] as byte[] ?? Array.Empty<byte>();
-        private static bool Y(IDataRecord r, string c) => S(r, c) == "Y";
-        private static string YN(bool b) => b ? "Y" : "N";
-        private static EntityBase Entity(IDataRecord r) => new EntityBase(S(r, "EntityId"), S(r, "EntityName"), I(r, "SortOrder"));
-        private static (string, object?)[] Key(PersonDetails p) => new (string, object?)[] { ("@PersonType", p.PersonType), ("@PersonId", p.Id) };
-        private static (string, object?)[] Key(PersonPreview p) => new (string, object?)[] { ("@PersonType", p.PersonType), ("@PersonId", p.Id) };
-
-        private static PersonPreview Preview(PersonPreview p, IDataRecord r)
+        private static string GetString(IDataRecord r, string column)
         {
-            p.LastName = S(r, "LastName"); p.FirstName = S(r, "FirstName"); p.Active = S(r, "Active"); p.Title = S(r, "Title");
-            p.Username = S(r, "Username"); p.Year = S(r, "NCYear"); p.Group = S(r, "GroupName"); p.VisitorType = S(r, "VisitorType");
-            p.Source = S(r, "Source"); p.MISId = S(r, "MISId"); p.PhotoStatus = S(r, "PhotoStatus"); p.BioStatus = S(r, "BioStatus");
-            p.CardStatus = S(r, "CardStatus"); p.PinStatus = S(r, "PinStatus");
+            if (r[column] is DBNull) return "";
+            return Convert.ToString(r[column]) ?? "";
+        }
+
+        private static string? GetNullableString(IDataRecord r, string column)
+        {
+            if (r[column] is DBNull) return null;
+            return Convert.ToString(r[column]);
+        }
+
+        private static int GetInt(IDataRecord r, string column)
+        {
+            if (r[column] is DBNull) return 0;
+            return Convert.ToInt32(r[column]);
+        }
+
+        private static int? GetNullableInt(IDataRecord r, string column)
+        {
+            if (r[column] is DBNull) return null;
+            return Convert.ToInt32(r[column]);
+        }
+
+        private static DateTime? GetNullableDate(IDataRecord r, string column)
+        {
+            if (r[column] is DBNull) return null;
+            return Convert.ToDateTime(r[column]);
+        }
+
+        private static byte[] GetBytes(IDataRecord r, string column)
+        {
+            return r[column] as byte[] ?? Array.Empty<byte>();
+        }
+
+        // Y/N columns
+        private static bool GetFlag(IDataRecord r, string column)
+        {
+            return GetString(r, column) == "Y";
+        }
+
+        private static string ToFlag(bool value)
+        {
+            return value ? "Y" : "N";
+        }
+
+        private static EntityBase GetEntity(IDataRecord r)
+        {
+            return new EntityBase(GetString(r, "EntityId"), GetString(r, "EntityName"), GetInt(r, "SortOrder"));
+        }
+
+        private static PersonPreview GetPreview(PersonPreview p, IDataRecord r)
+        {
+            p.LastName = GetString(r, "LastName");
+            p.FirstName = GetString(r, "FirstName");
+            p.Active = GetString(r, "Active");
+            p.Title = GetString(r, "Title");
+            p.Username = GetString(r, "Username");
+            p.Year = GetString(r, "NCYear");
+            p.Group = GetString(r, "GroupName");
+            p.VisitorType = GetString(r, "VisitorType");
+            p.Source = GetString(r, "Source");
+            p.MISId = GetString(r, "MISId");
+
             // As UM_PersonDisplayName: students show their status or reg group, staff and visitors any inactive status
-            string status = p.Active is "Future" or "Left" or "Inactive" || (p.PersonType == "T" && p.Active == "Cashless") ? p.Active : p.PersonType == "S" ? p.Group : "";
+            string status = "";
+            if (p.Active == "Future" || p.Active == "Left" || p.Active == "Inactive" || (p.PersonType == "T" && p.Active == "Cashless"))
+            {
+                status = p.Active;
+            }
+            else if (p.PersonType == "S")
+            {
+                status = p.Group;
+            }
             p.DisplayName = (p.Title.Length > 0 ? p.Title + " " : "") + p.FirstName + " " + p.LastName + (status.Length > 0 ? " (" + status + ")" : "");
             return p;
         }
@@ -111,36 +188,52 @@ namespace UserManager.Model
 
         #region Connections
 
+        // One saved connection in the settings file (the password encrypted)
+        private class SavedConnection
+        {
+            public string Server { get; set; } = "";
+            public string Database { get; set; } = "";
+            public string User { get; set; } = "";
+            public string Password { get; set; } = "";
+            public string SiteName { get; set; } = "";
+            public bool IsDefault { get; set; }
+        }
+
         private static string ConnectionString(ConnectionDetails c)
         {
-            var builder = new SqlConnectionStringBuilder { DataSource = c.Server, InitialCatalog = c.Database, Encrypt = false, ConnectTimeout = 15 };
+            SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder { DataSource = c.Server, InitialCatalog = c.Database, Encrypt = false, ConnectTimeout = 15 };
             if (c.User.Length > 0)
             {
                 builder.UserID = c.User;
                 builder.Password = c.Password;
             }
             else
+            {
                 builder.IntegratedSecurity = true;
+            }
             return builder.ConnectionString;
         }
-
-        private record SavedConnection(string Server, string Database, string User, string Password, string SiteName, bool IsDefault);
 
         public List<ConnectionDetails> AvailableConnections
         {
             get
             {
-                var connections = new List<ConnectionDetails>();
+                List<ConnectionDetails> connections = new List<ConnectionDetails>();
                 try
                 {
                     if (File.Exists(SettingsFile))
-                        foreach (var s in JsonSerializer.Deserialize<List<SavedConnection>>(File.ReadAllText(SettingsFile)) ?? new List<SavedConnection>())
+                    {
+                        List<SavedConnection> saved = JsonSerializer.Deserialize<List<SavedConnection>>(File.ReadAllText(SettingsFile)) ?? new List<SavedConnection>();
+                        foreach (SavedConnection s in saved)
                         {
                             string password = "";
                             if (s.Password.Length > 0 && !LiveRegister.CryptEncoding.Decrypt(s.Password, "password", ref password))
+                            {
                                 password = "";
+                            }
                             connections.Add(new ConnectionDetails { Server = s.Server, Database = s.Database, User = s.User, Password = password, SiteName = s.SiteName, IsDefault = s.IsDefault });
                         }
+                    }
                 }
                 catch (Exception)
                 {
@@ -152,55 +245,67 @@ namespace UserManager.Model
 
         public LRResult SaveConnections(List<ConnectionDetails> connections, int defaultIndex)
         {
-            var result = new LRResult();
+            LRResult Result = new LRResult();
             try
             {
-                var saved = new List<SavedConnection>();
+                List<SavedConnection> saved = new List<SavedConnection>();
                 for (int i = 0; i < connections.Count; i++)
                 {
-                    var c = connections[i];
+                    ConnectionDetails c = connections[i];
                     string password = "";
                     if (c.Password.Length > 0 && !LiveRegister.CryptEncoding.Encrypt(c.Password, "password", ref password))
                     {
-                        result.SetError(password);
-                        return result;
+                        Result.SetError(password);
+                        return Result;
                     }
                     c.IsDefault = i == defaultIndex;
-                    saved.Add(new SavedConnection(c.Server, c.Database, c.User, password, c.SiteName, c.IsDefault));
+                    saved.Add(new SavedConnection { Server = c.Server, Database = c.Database, User = c.User, Password = password, SiteName = c.SiteName, IsDefault = c.IsDefault });
                 }
                 Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile)!);
                 File.WriteAllText(SettingsFile, JsonSerializer.Serialize(saved));
             }
             catch (Exception e)
             {
-                result.SetError(e.Message);
+                Result.SetError(e.Message);
             }
-            return result;
+            return Result;
         }
 
-        public Task<LRResult> TestConnectionAsync(ConnectionDetails c) => Task.Run(() =>
-            Exec(ConnectionString(c), "UM_TestConnection", r => c.SiteName = S(r, "SiteName")));
-
-        public Task<LRResult> LoginAsync(ConnectionDetails c) => Task.Run(() =>
+        public Task<LRResult> TestConnectionAsync(ConnectionDetails c)
         {
-            string connectionString = ConnectionString(c), siteName = "";
-            string username = c.User.Length > 0 ? c.User : Environment.UserDomainName + "\\" + Environment.UserName;
-            var user = new User();
-            var result = Exec(connectionString, "UM_TestConnection", r => siteName = S(r, "SiteName"));
-            if (result.Success)
-                result = Exec(connectionString, "UM_UserSecurity", r => user = new User
-                {
-                    StaffId = I(r, "StaffId"), UserModulePermission = I(r, "UserSecurity"), StaffModulePermission = I(r, "StaffUserSecurity"), DisplayName = S(r, "DisplayName")
-                }, ("@Username", username));
-            if (result.Success)
+            return Task.Run(() => Exec(ConnectionString(c), "UM_TestConnection", r => c.SiteName = GetString(r, "SiteName")));
+        }
+
+        public Task<LRResult> LoginAsync(ConnectionDetails c)
+        {
+            return Task.Run(() =>
             {
-                _connectionString = connectionString;
-                SiteName = siteName;
-                Username = username;
-                LoggedInUser = user;
-            }
-            return result;
-        });
+                string connectionString = ConnectionString(c);
+                string siteName = "";
+                string username = c.User.Length > 0 ? c.User : Environment.UserDomainName + "\\" + Environment.UserName;
+                User user = new User();
+                LRResult Result = Exec(connectionString, "UM_TestConnection", r => siteName = GetString(r, "SiteName"));
+                if (Result.Success)
+                {
+                    Result = Exec(connectionString, "UM_UserSecurity", r =>
+                    {
+                        user = new User();
+                        user.StaffId = GetInt(r, "StaffId");
+                        user.UserModulePermission = GetInt(r, "UserSecurity");
+                        user.StaffModulePermission = GetInt(r, "StaffUserSecurity");
+                        user.DisplayName = GetString(r, "DisplayName");
+                    }, ("@Username", username));
+                }
+                if (Result.Success)
+                {
+                    _connectionString = connectionString;
+                    SiteName = siteName;
+                    Username = username;
+                    LoggedInUser = user;
+                }
+                return Result;
+            });
+        }
 
         #endregion
 
@@ -208,172 +313,304 @@ namespace UserManager.Model
 
         private LRResult LoadEntities(bool dynamic, params string[] types)
         {
-            var result = new LRResult();
-            var cache = new Dictionary<string, LREntityList<EntityBase>>(dynamic ? DynamicCache : StaticCache);
+            LRResult Result = new LRResult();
+            Dictionary<string, LREntityList<EntityBase>> cache = new Dictionary<string, LREntityList<EntityBase>>(dynamic ? DynamicCache : StaticCache);
             foreach (string type in types)
             {
-                var list = new LREntityList<EntityBase>();
-                result.AddResult(Exec("UM_BaseEntities", r => list.Add(Entity(r)), ("@EntityType", type)));
+                LREntityList<EntityBase> list = new LREntityList<EntityBase>();
+                Result.AddResult(Exec("UM_BaseEntities", r => list.Add(GetEntity(r)), ("@EntityType", type)));
                 cache[type] = list;
             }
-            if (result.Success)
+            if (Result.Success)
             {
-                if (dynamic) DynamicCache = cache;
-                else StaticCache = cache;
+                if (dynamic)
+                {
+                    DynamicCache = cache;
+                }
+                else
+                {
+                    StaticCache = cache;
+                }
             }
-            return result;
+            return Result;
         }
 
-        public Task<LRResult> LoadDatabaseAsync() => Task.Run(() =>
+        public Task<LRResult> LoadDatabaseAsync()
         {
-            var personTypes = new LREntityList<PersonTypeEntity>();
-            var result = Exec("UM_PersonTypes", r => personTypes.Add(new PersonTypeEntity(S(r, "EntityId"), S(r, "EntityName"), S(r, "EntitiesName"), I(r, "MinSecurityLevel"), I(r, "SortOrder"))));
-            if (result.Success)
-                PersonTypes = personTypes;
-            result.AddResult(LoadEntities(false, StaticTypes));
-            result.AddResult(LoadEntities(true, DynamicTypes));
-            return result;
-        });
+            return Task.Run(() =>
+            {
+                LREntityList<PersonTypeEntity> personTypes = new LREntityList<PersonTypeEntity>();
+                LRResult Result = Exec("UM_PersonTypes", r => personTypes.Add(new PersonTypeEntity(GetString(r, "EntityId"), GetString(r, "EntityName"),
+                    GetString(r, "EntitiesName"), GetInt(r, "MinSecurityLevel"), GetInt(r, "SortOrder"))));
+                if (Result.Success)
+                {
+                    PersonTypes = personTypes;
+                }
+                Result.AddResult(LoadEntities(false, StaticTypes));
+                Result.AddResult(LoadEntities(true, DynamicTypes));
+                return Result;
+            });
+        }
 
-        public Task<LRResult> ReloadDatabaseAsync() => Task.Run(() => LoadEntities(true, DynamicTypes));
+        public Task<LRResult> ReloadDatabaseAsync()
+        {
+            return Task.Run(() => LoadEntities(true, DynamicTypes));
+        }
 
         private LRResult LoadLinked(EntityBase owner, string proc, params (string, object?)[] values)
         {
-            var result = Query(proc, Entity, values);
-            if (result.ReturnValue != null)
+            LRResult<List<EntityBase>> Result = Query(proc, GetEntity, values);
+            if (Result.ReturnValue != null)
             {
                 owner.LinkedEntities.Clear();
-                owner.LinkedEntities.AddRange(result.ReturnValue);
+                owner.LinkedEntities.AddRange(Result.ReturnValue);
             }
-            return result;
+            return Result;
         }
 
-        public Task<LRResult> LoadFilterEntityTypesAsync(PersonTypeEntity personType) => Task.Run(() =>
-            LoadLinked(personType, "UM_FilterEntityTypes", ("@PersonType", personType.Id)));
+        public Task<LRResult> LoadFilterEntityTypesAsync(PersonTypeEntity personType)
+        {
+            return Task.Run(() => LoadLinked(personType, "UM_FilterEntityTypes", ("@PersonType", personType.Id)));
+        }
 
-        public Task<LRResult> LoadFilterEntitiesAsync(PersonTypeEntity personType, EntityBase entityType) => Task.Run(() =>
-            LoadLinked(entityType, "UM_FilterEntities", ("@PersonType", personType.Id), ("@EntityTypeId", entityType.Id)));
+        public Task<LRResult> LoadFilterEntitiesAsync(PersonTypeEntity personType, EntityBase entityType)
+        {
+            return Task.Run(() => LoadLinked(entityType, "UM_FilterEntities", ("@PersonType", personType.Id), ("@EntityTypeId", entityType.Id)));
+        }
 
         public LRResult PerformSearch(PersonTypeEntity personType, EntityBase entityType, EntityBase entity, string activeId)
         {
-            var result = Query("UM_FilterSearch", r => Preview(new PersonPreview(I(r, "PersonId"), S(r, "PersonType")), r),
+            LRResult<List<PersonPreview>> Result = Query("UM_FilterSearch", r => GetPreview(new PersonPreview(GetInt(r, "PersonId"), GetString(r, "PersonType")), r),
                 ("@PersonType", personType.Id), ("@EntityTypeId", entityType.Id), ("@EntityId", entity.Id), ("@ActiveOnly", activeId));
-            if (result.ReturnValue != null)
-                FilteredPeople = result.ReturnValue;
-            return result;
+            if (Result.ReturnValue != null)
+            {
+                FilteredPeople = Result.ReturnValue;
+            }
+            return Result;
         }
 
         public LRResult ReloadPreview(PersonPreview preview)
         {
             bool found = false;
-            var result = Exec("UM_FilterSearch", r => { Preview(preview, r); found = true; },
-                ("@PersonType", preview.PersonType), ("@EntityTypeId", "ID"), ("@EntityId", preview.Id.ToString()), ("@ActiveOnly", "N"));
-            if (result.Success && !found)
-                result.SetError("Unknown person [" + preview.PersonType + preview.Id + "]");
-            return result;
+            LRResult Result = Exec("UM_FilterSearch", r =>
+            {
+                GetPreview(preview, r);
+                found = true;
+            }, ("@PersonType", preview.PersonType), ("@EntityTypeId", "ID"), ("@EntityId", preview.Id.ToString()), ("@ActiveOnly", "N"));
+            if (Result.Success && !found)
+            {
+                Result.SetError("Unknown person [" + preview.PersonType + preview.Id + "]");
+            }
+            return Result;
         }
 
-        public Task<LRResult<List<PersonPreview>>> FindIdsAsync(string personType, string idType, string id) => Task.Run(() =>
-            Query("UM_FindId", r => new PersonPreview(I(r, "PersonId"), S(r, "PersonType")) { DisplayName = S(r, "DisplayName") },
+        public Task<LRResult<List<PersonPreview>>> FindIdsAsync(string personType, string idType, string id)
+        {
+            return Task.Run(() => Query("UM_FindId", r => new PersonPreview(GetInt(r, "PersonId"), GetString(r, "PersonType")) { DisplayName = GetString(r, "DisplayName") },
                 ("@PersonType", personType), ("@FindIdType", idType), ("@FindId", id)));
+        }
 
         #endregion
 
         #region People
 
-        private Task<LRResult> PopulateAsync(PersonDetails p, string proc, Action<IDataRecord> details) => Task.Run(() =>
+        private Task<LRResult> PopulateAsync(PersonDetails p, string proc, Action<IDataRecord> details)
         {
-            var result = Exec(proc, details, ("@PersonId", p.Id));
-            result.AddResult(Exec("UM_AccessDetails", r =>
+            return Task.Run(() =>
             {
-                p.BioConsent = Y(r, "BioConsent"); p.Pin = S(r, "Pin"); p.Card1 = S(r, "Card1"); p.Card2 = S(r, "Card2");
-                p.Username = S(r, "Username"); p.Active = S(r, "Active"); p.Status = NS(r, "Status"); p.AccessMethod = S(r, "AccessMethod");
-                p.PinLength = I(r, "PinLength"); p.CardLength = I(r, "CardLength"); p.DefaultAccessMethod = NS(r, "DefaultAccessMethod");
-                p.Photo = r["Photo"] as byte[];
-            }, Key(p)));
-            var fields = Query("UM_UDFDetails", r => new CustomField { Label = S(r, "UDFLabel"), Value = S(r, "UDFValue") }, Key(p));
-            result.AddResult(fields);
-            if (fields.ReturnValue != null)
-                p.CustomFields = fields.ReturnValue;
-            result.AddResult(LoadBiometrics(p));
-            result.AddResult(LoadIdentDetails(p));
-            return result;
-        });
+                LRResult Result = Exec(proc, details, ("@PersonId", p.Id));
+                Result.AddResult(Exec("UM_AccessDetails", r =>
+                {
+                    p.BioConsent = GetFlag(r, "BioConsent");
+                    p.Pin = GetString(r, "Pin");
+                    p.Card1 = GetString(r, "Card1");
+                    p.Card2 = GetString(r, "Card2");
+                    p.Username = GetString(r, "Username");
+                    p.Active = GetString(r, "Active");
+                    p.Status = GetNullableString(r, "Status");
+                    p.AccessMethod = GetString(r, "AccessMethod");
+                    p.PinLength = GetInt(r, "PinLength");
+                    p.CardLength = GetInt(r, "CardLength");
+                    p.DefaultAccessMethod = GetNullableString(r, "DefaultAccessMethod");
+                    p.Photo = r["Photo"] as byte[];
+                }, ("@PersonType", p.PersonType), ("@PersonId", p.Id)));
+                LRResult<List<CustomField>> fields = Query("UM_UDFDetails", r => new CustomField { Label = GetString(r, "UDFLabel"), Value = GetString(r, "UDFValue") },
+                    ("@PersonType", p.PersonType), ("@PersonId", p.Id));
+                Result.AddResult(fields);
+                if (fields.ReturnValue != null)
+                {
+                    p.CustomFields = fields.ReturnValue;
+                }
+                Result.AddResult(LoadBiometrics(p));
+                Result.AddResult(LoadIdentDetails(p));
+                return Result;
+            });
+        }
 
-        public Task<LRResult> PopulateAsync(StudentDetails s) => PopulateAsync(s, "UM_StudentDetails", r =>
+        public Task<LRResult> PopulateAsync(StudentDetails s)
         {
-            s.LastName = S(r, "LastName"); s.FirstName = S(r, "FirstName"); s.Year = NI(r, "Year"); s.RegGroupId = NI(r, "RegGroup");
-            s.Gender = S(r, "Gender"); s.EnrolmentStatus = S(r, "EnrolmentStatus"); s.MISId = S(r, "MISId"); s.Source = S(r, "Source");
-            s.UPN = S(r, "UPN"); s.AdmissionNo = S(r, "AdmissionNo"); s.DateOfBirth = ND(r, "DateOfBirth"); s.Age = S(r, "Age");
-            s.FSM = S(r, "FSM"); s.FSB = S(r, "FSB");
-        });
+            return PopulateAsync(s, "UM_StudentDetails", r =>
+            {
+                s.LastName = GetString(r, "LastName");
+                s.FirstName = GetString(r, "FirstName");
+                s.Year = GetNullableInt(r, "Year");
+                s.RegGroupId = GetNullableInt(r, "RegGroup");
+                s.Gender = GetString(r, "Gender");
+                s.EnrolmentStatus = GetString(r, "EnrolmentStatus");
+                s.MISId = GetString(r, "MISId");
+                s.Source = GetString(r, "Source");
+                s.UPN = GetString(r, "UPN");
+                s.AdmissionNo = GetString(r, "AdmissionNo");
+                s.DateOfBirth = GetNullableDate(r, "DateOfBirth");
+                s.Age = GetString(r, "Age");
+                s.FSM = GetString(r, "FSM");
+                s.FSB = GetString(r, "FSB");
+            });
+        }
 
-        public Task<LRResult> PopulateAsync(StaffDetails s) => PopulateAsync(s, "UM_StaffDetails", r =>
+        public Task<LRResult> PopulateAsync(StaffDetails s)
         {
-            s.LastName = S(r, "LastName"); s.FirstName = S(r, "FirstName"); s.Title = S(r, "Title"); s.Initials = S(r, "Initials");
-            s.MISId = S(r, "MISStaffId"); s.Source = S(r, "Source"); s.StaffCode = S(r, "StaffCode"); s.MISId2 = S(r, "MISStaffId2");
-            s.EmailAddress = S(r, "EmailAddress"); s.StaffType = S(r, "TeachingStaff"); s.DefaultGroupId = NI(r, "DefaultGroup");
-            s.OnlinePaymentId = S(r, "OnlinePaymentId"); s.UserModulePermission = I(r, "UserModuleLevel"); s.MealModulePermission = S(r, "MealModuleLevel");
-            s.StaffModulePermission = I(r, "StaffModuleLevel"); s.TaskSchedulerPermission = S(r, "TaskSchedulerLevel");
-        });
+            return PopulateAsync(s, "UM_StaffDetails", r =>
+            {
+                s.LastName = GetString(r, "LastName");
+                s.FirstName = GetString(r, "FirstName");
+                s.Title = GetString(r, "Title");
+                s.Initials = GetString(r, "Initials");
+                s.MISId = GetString(r, "MISStaffId");
+                s.Source = GetString(r, "Source");
+                s.StaffCode = GetString(r, "StaffCode");
+                s.MISId2 = GetString(r, "MISStaffId2");
+                s.EmailAddress = GetString(r, "EmailAddress");
+                s.StaffType = GetString(r, "TeachingStaff");
+                s.DefaultGroupId = GetNullableInt(r, "DefaultGroup");
+                s.OnlinePaymentId = GetString(r, "OnlinePaymentId");
+                s.UserModulePermission = GetInt(r, "UserModuleLevel");
+                s.MealModulePermission = GetString(r, "MealModuleLevel");
+                s.StaffModulePermission = GetInt(r, "StaffModuleLevel");
+                s.TaskSchedulerPermission = GetString(r, "TaskSchedulerLevel");
+            });
+        }
 
-        public Task<LRResult> PopulateAsync(VisitorDetails v) => PopulateAsync(v, "UM_VisitorDetails", r =>
+        public Task<LRResult> PopulateAsync(VisitorDetails v)
         {
-            v.LastName = S(r, "LastName"); v.FirstName = S(r, "FirstName"); v.Title = S(r, "Title");
-            DateTime? from = ND(r, "ValidFrom"), to = ND(r, "ValidTo");
-            v.ValidFromSet = from.HasValue; v.ValidFrom = from ?? DateTime.Today;
-            v.ValidToSet = to.HasValue; v.ValidTo = to ?? DateTime.Today;
-            v.VisitorTypeId = I(r, "VisitorType"); v.Gender = S(r, "Gender"); v.DBSChecked = S(r, "DBSChecked"); v.Organisation = S(r, "Organisation");
-        });
+            return PopulateAsync(v, "UM_VisitorDetails", r =>
+            {
+                DateTime? validFrom = GetNullableDate(r, "ValidFrom");
+                DateTime? validTo = GetNullableDate(r, "ValidTo");
+                v.LastName = GetString(r, "LastName");
+                v.FirstName = GetString(r, "FirstName");
+                v.Title = GetString(r, "Title");
+                v.ValidFromSet = validFrom.HasValue;
+                v.ValidFrom = validFrom ?? DateTime.Today;
+                v.ValidToSet = validTo.HasValue;
+                v.ValidTo = validTo ?? DateTime.Today;
+                v.VisitorTypeId = GetInt(r, "VisitorType");
+                v.Gender = GetString(r, "Gender");
+                v.DBSChecked = GetString(r, "DBSChecked");
+                v.Organisation = GetString(r, "Organisation");
+            });
+        }
 
-        public Task<LRResult> PopulateAsync(VisitorTypeDetails d) => Task.Run(() =>
-            Exec("UM_VisitorTypeDetails", r => { d.TypeId = I(r, "VisitorTypeId"); d.Description = S(r, "TypeDescription"); }, ("@VisitorTypeId", d.TypeId)));
-
-        public Task<LRResult> SaveAsync(VisitorTypeDetails d) => Task.Run(() =>
+        public Task<LRResult> PopulateAsync(VisitorTypeDetails d)
         {
-            var result = Exec("UM_SaveVisitorTypeDetails", r => d.TypeId = I(r, "VisitorTypeId"), ("@VisitorTypeId", d.TypeId), ("@TypeDescription", d.Description));
-            if (result.Success)
-                result.AddResult(LoadEntities(true, EntityBase.VisitorTypes));
-            return result;
-        });
+            return Task.Run(() => Exec("UM_VisitorTypeDetails", r =>
+            {
+                d.TypeId = GetInt(r, "VisitorTypeId");
+                d.Description = GetString(r, "TypeDescription");
+            }, ("@VisitorTypeId", d.TypeId)));
+        }
+
+        public Task<LRResult> SaveAsync(VisitorTypeDetails d)
+        {
+            return Task.Run(() =>
+            {
+                LRResult Result = Exec("UM_SaveVisitorTypeDetails", r => d.TypeId = GetInt(r, "VisitorTypeId"), ("@VisitorTypeId", d.TypeId), ("@TypeDescription", d.Description));
+                if (Result.Success)
+                {
+                    Result.AddResult(LoadEntities(true, EntityBase.VisitorTypes));
+                }
+                return Result;
+            });
+        }
+
+        // Runs one of the UM_Validate commands: a non-empty ValidationResult is the error
+        private LRResult Validate(string validation, params (string, object?)[] values)
+        {
+            LRResult Result = new LRResult();
+            Result.AddResult(Exec(validation, r =>
+            {
+                string message = GetString(r, "ValidationResult");
+                if (message.Length > 0) Result.SetError(message);
+            }, values));
+            return Result;
+        }
 
         // Validates pin, cards, username and MIS id, then saves; a new person gets the returned id (on the details and their preview)
-        private Task<LRResult> SavePersonAsync(PersonDetails p, string misId, string proc, string idColumn, params (string, object?)[] values) => Task.Run(() =>
+        private Task<LRResult> SavePersonAsync(PersonDetails p, string misId, string proc, string idColumn, params (string, object?)[] values)
         {
-            var result = new LRResult();
-            void Validate(string validation, params (string, object?)[] args) =>
-                result.AddResult(Exec(validation, r => { string msg = S(r, "ValidationResult"); if (msg.Length > 0) result.SetError(msg); }, Key(p).Concat(args).ToArray()));
-            Validate("UM_ValidatePin", ("@Pin", p.Pin));
-            Validate("UM_ValidateCards", ("@CardSerialNb1", p.Card1), ("@CardSerialNb2", p.Card2));
-            Validate("UM_ValidateUsername", ("@Username", p.Username));
-            Validate("UM_ValidateMISId", ("@MISId", misId));
-            if (result.Success)
+            return Task.Run(() =>
             {
-                result = Exec(proc, r => p.Id = p.Preview.Id = I(r, idColumn), values.Concat(new (string, object?)[] {
-                    ("@" + idColumn, p.Id), ("@FirstName", p.FirstName), ("@LastName", p.LastName), ("@IsActive", p.Active), ("@IPin", p.Pin),
-                    ("@CardSerialNb", p.Card1), ("@AccessMethod", p.AccessMethod.Length > 0 ? p.AccessMethod : null), ("@ActionUsername", Username) }).ToArray());
-            }
-            return result;
-        });
+                LRResult Result = new LRResult();
+                Result.AddResult(Validate("UM_ValidatePin", ("@PersonType", p.PersonType), ("@PersonId", p.Id), ("@Pin", p.Pin)));
+                Result.AddResult(Validate("UM_ValidateCards", ("@PersonType", p.PersonType), ("@PersonId", p.Id), ("@CardSerialNb1", p.Card1), ("@CardSerialNb2", p.Card2)));
+                Result.AddResult(Validate("UM_ValidateUsername", ("@PersonType", p.PersonType), ("@PersonId", p.Id), ("@Username", p.Username)));
+                Result.AddResult(Validate("UM_ValidateMISId", ("@PersonType", p.PersonType), ("@PersonId", p.Id), ("@MISId", misId)));
+                if (Result.Success)
+                {
+                    List<(string, object?)> details = new List<(string, object?)>(values);
+                    details.Add(("@" + idColumn, p.Id));
+                    details.Add(("@FirstName", p.FirstName));
+                    details.Add(("@LastName", p.LastName));
+                    details.Add(("@IsActive", p.Active));
+                    details.Add(("@IPin", p.Pin));
+                    details.Add(("@CardSerialNb", p.Card1));
+                    details.Add(("@AccessMethod", p.AccessMethod.Length > 0 ? p.AccessMethod : null));
+                    details.Add(("@ActionUsername", Username));
+                    Result = Exec(proc, r =>
+                    {
+                        p.Id = GetInt(r, idColumn);
+                        p.Preview.Id = p.Id;
+                    }, details.ToArray());
+                }
+                return Result;
+            });
+        }
 
-        public Task<LRResult> SavePersonAsync(StudentDetails s) => SavePersonAsync(s, s.MISId, "UM_SaveStudentDetails", "StudentId",
-            ("@Year", s.Year), ("@GroupId", s.RegGroupId), ("@Gender", s.Gender), ("@MISId", s.MISId), ("@FSM", s.FSM), ("@FSB", s.FSB), ("@Username", s.Username));
-
-        public Task<LRResult> SavePersonAsync(StaffDetails s) => SavePersonAsync(s, s.MISId, "UM_SaveStaffDetails", "StaffId",
-            ("@Title", s.Title), ("@Initials", s.Initials), ("@TeachingStaff", s.StaffType), ("@MISId", s.MISId), ("@UserName", s.Username),
-            ("@UMAccess", s.UserModulePermission), ("@StaffAccess", s.StaffModulePermission), ("@MealsAccess", s.MealModulePermission),
-            ("@TaskAccess", s.TaskSchedulerPermission), ("@DefaultGroupId", s.DefaultGroupId));
-
-        public Task<LRResult> SavePersonAsync(VisitorDetails v) => SavePersonAsync(v, "", "UM_SaveVisitorDetails", "VisitorId",
-            ("@Title", v.Title), ("@ValidFrom", v.ValidFromSet ? v.ValidFrom : (DateTime?)null), ("@ValidTo", v.ValidToSet ? v.ValidTo : (DateTime?)null),
-            ("@VisitorType", v.VisitorTypeId), ("@Gender", v.Gender), ("@DBSChecked", v.DBSChecked), ("@Organisation", v.Organisation));
-
-        public Task<LRResult> DeletePersonAsync(PersonPreview p) => Task.Run(() =>
+        public Task<LRResult> SavePersonAsync(StudentDetails s)
         {
-            var result = new LRResult();
-            result.AddResult(Exec("UM_DeletePerson", r => { if (r.GetName(0) == "Result" && S(r, "Result").Length > 0) result.SetError(S(r, "Result")); }, Key(p)));
-            return result;
-        });
+            return SavePersonAsync(s, s.MISId, "UM_SaveStudentDetails", "StudentId",
+                ("@Year", s.Year), ("@GroupId", s.RegGroupId), ("@Gender", s.Gender), ("@MISId", s.MISId), ("@FSM", s.FSM), ("@FSB", s.FSB), ("@Username", s.Username));
+        }
+
+        public Task<LRResult> SavePersonAsync(StaffDetails s)
+        {
+            return SavePersonAsync(s, s.MISId, "UM_SaveStaffDetails", "StaffId",
+                ("@Title", s.Title), ("@Initials", s.Initials), ("@TeachingStaff", s.StaffType), ("@MISId", s.MISId), ("@UserName", s.Username),
+                ("@UMAccess", s.UserModulePermission), ("@StaffAccess", s.StaffModulePermission), ("@MealsAccess", s.MealModulePermission),
+                ("@TaskAccess", s.TaskSchedulerPermission), ("@DefaultGroupId", s.DefaultGroupId));
+        }
+
+        public Task<LRResult> SavePersonAsync(VisitorDetails v)
+        {
+            DateTime? validFrom = v.ValidFromSet ? v.ValidFrom : null;
+            DateTime? validTo = v.ValidToSet ? v.ValidTo : null;
+            return SavePersonAsync(v, "", "UM_SaveVisitorDetails", "VisitorId",
+                ("@Title", v.Title), ("@ValidFrom", validFrom), ("@ValidTo", validTo),
+                ("@VisitorType", v.VisitorTypeId), ("@Gender", v.Gender), ("@DBSChecked", v.DBSChecked), ("@Organisation", v.Organisation));
+        }
+
+        public Task<LRResult> DeletePersonAsync(PersonPreview p)
+        {
+            return Task.Run(() =>
+            {
+                LRResult Result = new LRResult();
+                Result.AddResult(Exec("UM_DeletePerson", r =>
+                {
+                    if (r.GetName(0) == "Result" && GetString(r, "Result").Length > 0) Result.SetError(GetString(r, "Result"));
+                }, ("@PersonType", p.PersonType), ("@PersonId", p.Id)));
+                return Result;
+            });
+        }
 
         #endregion
 
@@ -381,74 +618,142 @@ namespace UserManager.Model
 
         private LRResult LoadBiometrics(PersonDetails p)
         {
-            var prints = new FPrintTemplates(p.BioConsent);
-            var result = Exec("UM_BiometricDetails", r => prints.Add(new FPrintTemplate(S(r, "Type"), I(r, "TypeId"), I(r, "Digit"), ND(r, "EnrolledOn") ?? DateTime.MinValue, I(r, "Size"), B(r, "Template"))), Key(p));
-            if (result.Success)
+            FPrintTemplates prints = new FPrintTemplates(p.BioConsent);
+            LRResult Result = Exec("UM_BiometricDetails", r => prints.Add(new FPrintTemplate(GetString(r, "Type"), GetInt(r, "TypeId"), GetInt(r, "Digit"),
+                GetNullableDate(r, "EnrolledOn") ?? DateTime.MinValue, GetInt(r, "Size"), GetBytes(r, "Template"))), ("@PersonType", p.PersonType), ("@PersonId", p.Id));
+            if (Result.Success)
+            {
                 p.FPrints = prints;
-            return result;
+            }
+            return Result;
         }
 
-        private LRResult LoadIdentDetails(PersonDetails p) =>
-            Exec("UM_IdentDetails", r => { p.BioStatus = S(r, "BioStatus"); p.CardStatus = S(r, "CardStatus"); p.PinStatus = S(r, "PinStatus"); }, Key(p));
-
-        public Task<LRResult> LoadBiometricsAsync(PersonDetails p) => Task.Run(() => LoadBiometrics(p));
-
-        public Task<LRResult> LoadIdentDetailsAsync(PersonDetails p) => Task.Run(() => LoadIdentDetails(p));
-
-        public Task<LRResult> DeleteBiometricsAsync(PersonDetails p) => Task.Run(() => Exec("UM_DeleteBiometrics", null, Key(p)));
-
-        public Task<LRResult> ChangeBioConsentAsync(PersonDetails p, bool consent) => Task.Run(() =>
+        private LRResult LoadIdentDetails(PersonDetails p)
         {
-            var result = Exec("UM_ChangeBioConsent", null, Key(p).Append(("@BioConsent", YN(consent))).Append(("@ModifiedBy", Username)).ToArray());
-            if (result.Success)
-                p.BioConsent = consent;
-            return result;
-        });
+            return Exec("UM_IdentDetails", r =>
+            {
+                p.BioStatus = GetString(r, "BioStatus");
+                p.CardStatus = GetString(r, "CardStatus");
+                p.PinStatus = GetString(r, "PinStatus");
+            }, ("@PersonType", p.PersonType), ("@PersonId", p.Id));
+        }
 
-        public Task<LRResult<string>> NewPinAsync(PersonDetails p) => Task.Run(() =>
+        public Task<LRResult> LoadBiometricsAsync(PersonDetails p)
         {
-            var result = new LRResult<string>();
-            result.AddResult(Exec("UM_NewPin", r => result.ReturnValue = S(r, "Result"), ("@PersonType", p.PersonType)));
-            return result;
-        });
+            return Task.Run(() => LoadBiometrics(p));
+        }
 
-        public Task<LRResult<List<BioAuditEntry>>> LoadBioAuditReportAsync(PersonPreview p) => Task.Run(() =>
-            Query("UM_BiometricAudit", r => new BioAuditEntry { ModifiedOn = ND(r, "ModifiedOn") ?? DateTime.MinValue, Action = S(r, "Action"), ActionedBy = S(r, "ActionedBy") }, Key(p)));
+        public Task<LRResult> LoadIdentDetailsAsync(PersonDetails p)
+        {
+            return Task.Run(() => LoadIdentDetails(p));
+        }
+
+        public Task<LRResult> DeleteBiometricsAsync(PersonDetails p)
+        {
+            return Task.Run(() => Exec("UM_DeleteBiometrics", null, ("@PersonType", p.PersonType), ("@PersonId", p.Id)));
+        }
+
+        public Task<LRResult> ChangeBioConsentAsync(PersonDetails p, bool consent)
+        {
+            return Task.Run(() =>
+            {
+                LRResult Result = Exec("UM_ChangeBioConsent", null, ("@PersonType", p.PersonType), ("@PersonId", p.Id), ("@BioConsent", ToFlag(consent)), ("@ModifiedBy", Username));
+                if (Result.Success)
+                {
+                    p.BioConsent = consent;
+                }
+                return Result;
+            });
+        }
+
+        public Task<LRResult<string>> NewPinAsync(PersonDetails p)
+        {
+            return Task.Run(() =>
+            {
+                LRResult<string> Result = new LRResult<string>();
+                Result.AddResult(Exec("UM_NewPin", r => Result.ReturnValue = GetString(r, "Result"), ("@PersonType", p.PersonType)));
+                return Result;
+            });
+        }
+
+        public Task<LRResult<List<BioAuditEntry>>> LoadBioAuditReportAsync(PersonPreview p)
+        {
+            return Task.Run(() => Query("UM_BiometricAudit", r => new BioAuditEntry
+            {
+                ModifiedOn = GetNullableDate(r, "ModifiedOn") ?? DateTime.MinValue,
+                Action = GetString(r, "Action"),
+                ActionedBy = GetString(r, "ActionedBy")
+            }, ("@PersonType", p.PersonType), ("@PersonId", p.Id)));
+        }
 
         // By person (card null): that person's cards; by card (person null): everyone who has held it
-        public Task<LRResult<List<CardHistoryEntry>>> LoadCardHistoryReportAsync(PersonPreview? person, string? card) => Task.Run(() =>
-            Query("UM_CardHistory", r => new CardHistoryEntry
+        public Task<LRResult<List<CardHistoryEntry>>> LoadCardHistoryReportAsync(PersonPreview? person, string? card)
+        {
+            return Task.Run(() => Query("UM_CardHistory", r =>
             {
-                Card = NS(r, "CardSerialNb"), StartDate = ND(r, "StartDate"), EndDate = ND(r, "EndDate"),
-                Person = r["PersonType"] is DBNull ? null : new PersonPreview(I(r, "PersonId"), S(r, "PersonType")) { DisplayName = S(r, "DisplayName") }
+                CardHistoryEntry entry = new CardHistoryEntry();
+                entry.Card = GetNullableString(r, "CardSerialNb");
+                entry.StartDate = GetNullableDate(r, "StartDate");
+                entry.EndDate = GetNullableDate(r, "EndDate");
+                if (!(r["PersonType"] is DBNull))
+                {
+                    entry.Person = new PersonPreview(GetInt(r, "PersonId"), GetString(r, "PersonType")) { DisplayName = GetString(r, "DisplayName") };
+                }
+                return entry;
             }, ("@PersonType", person?.PersonType), ("@PersonId", person?.Id), ("@CardSerialNb", card)));
+        }
 
         #endregion
 
         #region Enrolment
 
-        public LRResult<List<FPrintTemplate>> LoadBiometricDatabase(string templateType) =>
-            Query("UM_LoadBiometricDatabase", r => new FPrintTemplate(I(r, "PersonId"), S(r, "PersonType"), S(r, "Type"), I(r, "Digit"),
-                ND(r, "EnrolledOn") ?? DateTime.MinValue, I(r, "Size"), B(r, "Template")), ("@TemplateType", templateType));
+        public LRResult<List<FPrintTemplate>> LoadBiometricDatabase(string templateType)
+        {
+            return Query("UM_LoadBiometricDatabase", r => new FPrintTemplate(GetInt(r, "PersonId"), GetString(r, "PersonType"), GetString(r, "Type"), GetInt(r, "Digit"),
+                GetNullableDate(r, "EnrolledOn") ?? DateTime.MinValue, GetInt(r, "Size"), GetBytes(r, "Template")), ("@TemplateType", templateType));
+        }
 
-        public LRResult<List<(string Code, int Id, bool IsEncrypted)>> LoadEnrolmentSettings() =>
-            Query("UM_EnrolmentSettings", r => (S(r, "MatchingMode"), I(r, "MatchingModeId"), Y(r, "IsEncrypted")));
+        public LRResult<List<EnrolmentSetting>> LoadEnrolmentSettings()
+        {
+            return Query("UM_EnrolmentSettings", r => new EnrolmentSetting
+            {
+                Code = GetString(r, "MatchingMode"),
+                Id = GetInt(r, "MatchingModeId"),
+                IsEncrypted = GetFlag(r, "IsEncrypted")
+            });
+        }
 
-        public LRResult<List<(bool IsDefault, int ImageQuality, int EnrolSecLevel, int VerifySecLevel, int NTThreshold, int IVSimilarity, int CaptureTimeout)>> LoadEnrolmentSecurityLevels() =>
-            Query("UM_EnrolmentSecurityLevels", r => (Y(r, "IsDefault"), I(r, "ImageQuality"), I(r, "EnrolSecLevel"), I(r, "VerifySecLevel"),
-                I(r, "NTThreshold"), I(r, "IVSimilarity"), I(r, "CaptureTimeout")));
+        public LRResult<List<EnrolmentSecurityLevel>> LoadEnrolmentSecurityLevels()
+        {
+            return Query("UM_EnrolmentSecurityLevels", r => new EnrolmentSecurityLevel
+            {
+                IsDefault = GetFlag(r, "IsDefault"),
+                ImageQuality = GetInt(r, "ImageQuality"),
+                EnrolSecLevel = GetInt(r, "EnrolSecLevel"),
+                VerifySecLevel = GetInt(r, "VerifySecLevel"),
+                NTThreshold = GetInt(r, "NTThreshold"),
+                IVSimilarity = GetInt(r, "IVSimilarity"),
+                CaptureTimeout = GetInt(r, "CaptureTimeout")
+            });
+        }
 
-        public LRResult<List<EntityBase>> LoadEnrolmentLicences(string hwid) =>
-            Query("UM_EnrolmentLicenceDetails", r => new EntityBase(S(r, "MatchingMode"), S(r, "LicenceKey"), 0), ("@HWID", hwid));
+        public LRResult<List<EntityBase>> LoadEnrolmentLicences(string hwid)
+        {
+            return Query("UM_EnrolmentLicenceDetails", r => new EntityBase(GetString(r, "MatchingMode"), GetString(r, "LicenceKey"), 0), ("@HWID", hwid));
+        }
 
-        public LRResult SaveVerifyDetails(int personId, string personType, string code, int verifySecLevel, int imageQuality, int score) =>
-            Exec("UM_SaveVerifyDetails", null, ("@PersonId", personId), ("@PersonType", personType), ("@TemplateType", code),
+        public LRResult SaveVerifyDetails(int personId, string personType, string code, int verifySecLevel, int imageQuality, int score)
+        {
+            return Exec("UM_SaveVerifyDetails", null, ("@PersonId", personId), ("@PersonType", personType), ("@TemplateType", code),
                 ("@VerifyLevel", verifySecLevel), ("@ImageQuality", imageQuality), ("@Score", score));
+        }
 
-        public LRResult SaveEnrolDetails(FPrintTemplate t, int enrolSecLevel, int imageQuality, bool lastTemplate) =>
-            Exec("UM_SaveEnrolDetails", null, ("@PersonId", t.PersonId), ("@PersonType", t.PersonType), ("@TemplateType", t.TypeCode),
+        public LRResult SaveEnrolDetails(FPrintTemplate t, int enrolSecLevel, int imageQuality, bool lastTemplate)
+        {
+            return Exec("UM_SaveEnrolDetails", null, ("@PersonId", t.PersonId), ("@PersonType", t.PersonType), ("@TemplateType", t.TypeCode),
                 ("@EnrolLevel", enrolSecLevel), ("@ImageQuality", imageQuality), ("@EnrolledDigit", t.Digit), ("@EnrolmentDate", t.EnrolledOn),
-                ("@FPrintSize", t.Size), ("@FPrint", t.Template), ("@CheckForReload", YN(lastTemplate)));
+                ("@FPrintSize", t.Size), ("@FPrint", t.Template), ("@CheckForReload", ToFlag(lastTemplate)));
+        }
 
         #endregion
     }

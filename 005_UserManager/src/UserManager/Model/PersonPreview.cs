@@ -16,10 +16,6 @@ namespace UserManager.Model
         public string Source { get; set; } = "";
         public string MISId { get; set; } = "";
         public string DisplayName { get; set; } = "";
-        public string PhotoStatus { get; set; } = "";
-        public string BioStatus { get; set; } = "";
-        public string CardStatus { get; set; } = "";
-        public string PinStatus { get; set; } = "";
 
         public PersonPreview(int id, string personType)
         {
