@@ -36,6 +36,8 @@ internal class Store
             else if (p.Value.ValueKind == JsonValueKind.Object)
                 foreach (var c in p.Value.EnumerateObject()) (p.Name == "Schema" ? schema : sv)[c.Name] = c.Value.GetString();
             else Database = p.Value.GetString()!;
+        // the tables that lose rows start their identity at the seed's highest id
+        foreach (var (tab, id) in PT.Values.Append(("LR_Groups", "GroupId"))) ids[T(tab)] = Max(T(tab), id);
     }
 
     static object? Val(JsonElement e) => e.ValueKind switch
@@ -80,8 +82,9 @@ internal class Store
     static List<ResultSet> One(string spec, IEnumerable<object?[]> rows) => new() { Rs(spec, rows) };
     static List<ResultSet> Valid(bool bad, string msg) => One("ValidationResult n200", new[] { R(bad ? msg : "") });
     static Row Add(List<Row> l, Row r) { l.Add(r); return r; }
+    static int Max(List<Row> l, string c) => l.Select(r => I(r, c) ?? 0).DefaultIfEmpty(0).Max();
     // an identity: the last id given per table, never handed out again after a delete
-    int Next(List<Row> l, string c) => ids[l] = Math.Max(ids.GetValueOrDefault(l), l.Select(r => I(r, c) ?? 0).DefaultIfEmpty(0).Max()) + 1;
+    int Next(List<Row> l, string c) => ids[l] = Math.Max(ids.GetValueOrDefault(l), Max(l, c)) + 1;
     static void Copy(Row r, Row p, string map) { foreach (var x in map.Split(',')) { var kv = x.Split('='); r[kv[0]] = p.GetValueOrDefault(kv[^1]); } }
     static string DefKey(string pt) => pt == "S" ? "DefIPinReg" : pt == "T" ? "DefStaffIPinReg" : "DefVisitorIPinReg";
 
