@@ -33,7 +33,8 @@ namespace Fenlaza.IEngine
             SharedLock[] Locks;
             public MultiReadLock(SharedLock[] locks)
             {
-                Locks = locks;
+                Locks = (SharedLock[])locks.Clone();
+                Array.Sort(Locks);
                 for (int I = 0; I < Locks.Length; I++) { Locks[I].AcquireRead(); }
             }
             public void Dispose()

@@ -18,6 +18,24 @@ public class FenlazaIEngineTests
         Assert.Equal(0, mem.Best.Id);
     }
 
+    // Several locks taken for reading are taken in the order they are taken for writing, so the two can't deadlock
+    [Fact]
+    public void SharedLock_ReadAndWriteTakeLocksInOneOrder()
+    {
+        var first = new SharedLock();
+        var second = new SharedLock();
+        var reader = new Thread(() => { using (SharedLock.Read(second, first)) { } });
+        var writer = new Thread(() => { using (second.Write()) { } });
+        using (first.Write())
+        {
+            reader.Start();
+            Thread.Sleep(200);  // the reader waits for the first lock, holding none
+            writer.Start();
+            Assert.True(writer.Join(2000));
+        }
+        Assert.True(reader.Join(2000));
+    }
+
     [Fact]
     public void SearchResult_NoHit_BestIsInvalid()
     {

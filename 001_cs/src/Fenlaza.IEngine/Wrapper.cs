@@ -1488,6 +1488,7 @@ namespace Fenlaza.IEngine
 
                 if (exists == 0)
                 {
+                    result.Dispose();
                     return null;
                 }
 

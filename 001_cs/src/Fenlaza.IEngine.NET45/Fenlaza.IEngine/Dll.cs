@@ -199,7 +199,59 @@ namespace Fenlaza.IEngine
             GetLicenseInformationRef = null;
             GetFingerprintClassRef = null;
             GetFingerprintPresenceRef = null;
-            
+
+            UserExistRef = null;
+            GetUserIfExistsRef = null;
+            FingeprintImageExistsRef = null;
+
+            MatchUserExRef = null;
+            MatchUsersExRef = null;
+            MatchUsersModalitiesRef = null;
+            MatchFingerprints_transformationRef = null;
+
+            AddFaceRef = null;
+            AddFaceRAWRef = null;
+            AddFaceTemplateRef = null;
+            SetFaceRef = null;
+            SetFaceRAWRef = null;
+            SetFaceTemplateRef = null;
+            RemoveFaceRef = null;
+            GetFaceCountRef = null;
+            GetFaceQualityRef = null;
+            GetFaceTemplateRef = null;
+            MatchFaceRef = null;
+            MatchFacesRef = null;
+
+            AddLargePrintRef = null;
+            AddLargePrintRAWRef = null;
+            AddLargePrintTemplateRef = null;
+            SetLargePrintRef = null;
+            SetLargePrintRAWRef = null;
+            SetLargePrintTemplateRef = null;
+            SetLargePrintPositionRef = null;
+            RemoveLargePrintRef = null;
+            GetLargePrintCountRef = null;
+            GetLargePrintPositionRef = null;
+            GetLargePrintQualityRef = null;
+            GetLargePrintTemplateRef = null;
+            MatchLargePrintRef = null;
+            MatchLargePrintsRef = null;
+
+            AddIrisRef = null;
+            AddIrisRAWRef = null;
+            AddIrisTemplateRef = null;
+            SetIrisRef = null;
+            SetIrisRAWRef = null;
+            SetIrisTemplateRef = null;
+            SetIrisPositionRef = null;
+            RemoveIrisRef = null;
+            GetIrisCountRef = null;
+            GetIrisPositionRef = null;
+            GetIrisQualityRef = null;
+            GetIrisTemplateRef = null;
+            MatchIrisRef = null;
+            MatchIrisesRef = null;
+
             return 0;
         }
 

@@ -1008,11 +1008,11 @@ namespace Fenlaza.IEngine
 		/// Queries the number of faces attached to the user
 		/// </summary>
 		/// 
-		public void FaceCount()
+		public int FaceCount()
 		{
 			using (IDKit.GlobalLock.Read()) {
 				using (Lock.Write()) {
-					Wrapper.GetFaceCount(Data);
+					return Wrapper.GetFaceCount(Data);
 				}
 			}
 		}
@@ -1021,11 +1021,11 @@ namespace Fenlaza.IEngine
 		/// Queries the number of large prints attached to the user
 		/// </summary>
 		///
-		public void LargePrintCount()
+		public int LargePrintCount()
 		{
 			using (IDKit.GlobalLock.Read()) {
 				using (Lock.Write()) {
-					Wrapper.GetLargePrintCount(Data);
+					return Wrapper.GetLargePrintCount(Data);
 				}
 			}
 		}
@@ -1034,11 +1034,11 @@ namespace Fenlaza.IEngine
 		/// Queries the number of irises attached to the user
 		/// </summary>
 		///
-		public void IrisCount()
+		public int IrisCount()
 		{
 			using (IDKit.GlobalLock.Read()) {
 				using (Lock.Write()) {
-					Wrapper.GetIrisCount(Data);
+					return Wrapper.GetIrisCount(Data);
 				}
 			}
 		}
@@ -1355,7 +1355,7 @@ namespace Fenlaza.IEngine
 
 			set {
 				using (IDKit.GlobalLock.Read()) {
-					using (Lock.Read()) {
+					using (Lock.Write()) {
 						Wrapper.SetCustomData(Data, value);
 					}
 				}

@@ -35,7 +35,8 @@ namespace Fenlaza.IEngine
 		// destructor
 		~Connection()
 		{
-			DoDispose();
+			try { DoDispose(); }
+			catch (IEngineException) { } // a finalizer must not throw: that ends the process
 		}
 
 
