@@ -399,6 +399,10 @@ namespace Neurotec.Biometrics
 			{
 				if (templates[i] == null)
 				{
+					for (int j = 0; j != i; j++)
+					{
+						array[j].Free();
+					}
 					throw new ArgumentException();
 				}
 				array[i] = GCHandle.Alloc(templates[i], GCHandleType.Pinned);
@@ -458,6 +462,10 @@ namespace Neurotec.Biometrics
 			{
 				if (templates[i] == null)
 				{
+					for (int j = 0; j != i; j++)
+					{
+						array[j].Free();
+					}
 					throw new ArgumentException();
 				}
 				array[i] = GCHandle.Alloc(templates[i], GCHandleType.Pinned);
