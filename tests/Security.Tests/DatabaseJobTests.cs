@@ -315,7 +315,7 @@ namespace Security.Tests
 
             // Another user adds a visitor type and a contractor
             Assert.True((await LiveRegisterDb.Server.SaveAsync(new VisitorTypeDetails { Description = "Governor" })).Success);
-            var contractor = new VisitorDetails(new PersonPreview(0, "V")) { FirstName = "Una", LastName = "Unwin", Active = "Y", VisitorTypeId = 1 };
+            var contractor = new VisitorDetails(new PersonPreview(0, "V")) { FirstName = "Una", LastName = "Unwin", Organisation = "Ltd", Active = "Y", VisitorTypeId = 1 };
             Assert.True((await LiveRegisterDb.Server.SavePersonAsync(contractor)).Success);
 
             um.RefreshCommand!.Execute(null);
@@ -323,6 +323,14 @@ namespace Security.Tests
             Assert.Contains("Governor", um.AvailableFilterEntities.Select(e => e.Name));
             Assert.Equal(("Type", "Contractor"), (um.SelectedFilterEntityType!.Name, um.SelectedFilterEntity!.Name));
             Assert.Equal(new[] { "Una Unwin", "Mr Victor Vance" }, Names(um));
+
+            // An organisation whose name ends another's ("Acme Ltd") is kept as it is
+            await Choose(um, () => um.SelectedFilterEntityType = um.AvailableFilterEntityTypes.First(t => t.Name == "Organisation"));
+            await Choose(um, () => um.SelectedFilterEntity = um.AvailableFilterEntities.First(e => e.Name == "Ltd"));
+            um.RefreshCommand!.Execute(null);
+            await Until(um, () => !um.IsServerBusy);
+            Assert.Equal(("Organisation", "Ltd"), (um.SelectedFilterEntityType!.Name, um.SelectedFilterEntity!.Name));
+            Assert.Equal(new[] { "Una Unwin" }, Names(um));
         });
     }
 }

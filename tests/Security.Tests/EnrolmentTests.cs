@@ -1,3 +1,4 @@
+using UserManager.Model;
 using UserManager.ViewModel;
 using Xunit;
 using static Security.Tests.TestApp;
@@ -50,5 +51,15 @@ namespace Security.Tests
             Assert.True(panel.CanClose);
             Assert.Equal("No Consent Has Been Provided", panel.Instructions.Single().Name);
         });
+
+        [Fact]
+        public void ReaderOpenedTwiceStaysOpen()
+        {
+            var device = new BiometricDevice(new EnrolmentManager());
+            Assert.True(device.OpenDevice());
+            Assert.True(device.OpenDevice());
+            Assert.Null(device.GetFPrint());  // no finger within the (zero) capture timeout
+            Assert.DoesNotContain("Failed to open device?", device.Errors);
+        }
     }
 }

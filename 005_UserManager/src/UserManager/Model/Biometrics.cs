@@ -113,7 +113,7 @@ namespace UserManager.Model
         {
             Errors.Clear();
 
-            bool Opened = false;
+            bool Opened = (m_FPM != null);  // already open
             
             if(m_FPM == null)
             {

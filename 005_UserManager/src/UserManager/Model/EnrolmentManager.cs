@@ -157,7 +157,11 @@ namespace UserManager.Model
             foreach (MatchingMode mode in modes)
             {
                 FPrintTemplate? template = fprints.Find(t => t.TypeCode.Equals(mode.Code));
-                if (template != null) mode.LoadDBTemplate(template);
+                if (template != null)
+                {
+                    mode.LoadDBTemplate(template);
+                    results.AddErrors(mode.Errors);  // a template that fails to decrypt
+                }
             }
             if (modes.Count > 0 && !modes.Exists(mode => mode.DBTemplate != null)) results.AddError("No Fingerprint Enrolled");
             if (results.Status == EnrolmentResultStatus.Failed || !Capture(results, modes, 0, "Place Finger On The Reader")) return results;

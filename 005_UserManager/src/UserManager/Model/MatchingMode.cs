@@ -126,6 +126,7 @@ namespace UserManager.Model
                 else
                 {
                     DBTemplateError = "Failed To Decrypt " + Code + " Template";
+                    Errors.Add(DBTemplateError);
                 }
             }
             else

@@ -108,20 +108,25 @@ namespace UserManager.Model
                         GCHandle hImageData = GCHandle.Alloc(ScannerImage, GCHandleType.Pinned);
                         GCHandle hTemplateData = GCHandle.Alloc(TemplateBytes, GCHandleType.Pinned);
 
-                        EncodeResult = VFExtInstance.Extract(
-                            (ushort)Mode.Manager.ImageWidth,
-                            (ushort)Mode.Manager.ImageHeight,
-                            (uint)Mode.Manager.ImageWidth,
-                            (ushort)Mode.Manager.ImageDPI,
-                            (ushort)Mode.Manager.ImageDPI,
-                            hImageData.AddrOfPinnedObject(),
-                            NFPosition.Unknown,
-                            NFImpressionType.LiveScanPlain,
-                            hTemplateData.AddrOfPinnedObject(),
-                            MaxTemplateSize);
-
-                        hImageData.Free();
-                        hTemplateData.Free();
+                        try
+                        {
+                            EncodeResult = VFExtInstance.Extract(
+                                (ushort)Mode.Manager.ImageWidth,
+                                (ushort)Mode.Manager.ImageHeight,
+                                (uint)Mode.Manager.ImageWidth,
+                                (ushort)Mode.Manager.ImageDPI,
+                                (ushort)Mode.Manager.ImageDPI,
+                                hImageData.AddrOfPinnedObject(),
+                                NFPosition.Unknown,
+                                NFImpressionType.LiveScanPlain,
+                                hTemplateData.AddrOfPinnedObject(),
+                                MaxTemplateSize);
+                        }
+                        finally
+                        {
+                            hImageData.Free();
+                            hTemplateData.Free();
+                        }
 
                         if (EncodeResult > 0)
                         {
@@ -173,7 +178,7 @@ namespace UserManager.Model
                 return VFTemplates[ScanIndex] != null;
             }
 
-            return true;
+            return VFTemplates[ScanIndex] != null;
         }
 
         public int Verify(MatchingMode Mode)

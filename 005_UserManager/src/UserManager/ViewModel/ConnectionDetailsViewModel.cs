@@ -110,7 +110,7 @@ namespace UserManager.ViewModel
 
             SecuritySettings.Add(new Model.EntityBase("Y", "Windows Authentication", 1));
             SecuritySettings.Add(new Model.EntityBase("N", "SQL Server Authentication", 2));
-            SelectedSecurity = SecuritySettings[0];
+            SelectedSecurity = SecuritySettings[(connection.User.Length == 0) ? 0 : 1];
         }
 
         private ICommand _SaveDBCommand;

@@ -75,7 +75,7 @@ namespace UserManager.ViewModel
             {
                 _userManager.ShowWarning(AwaitedResult.Error);
             }
-            return new LRResult();
+            return AwaitedResult;
         }
         protected void OnBioPropertiesChanged()
         {

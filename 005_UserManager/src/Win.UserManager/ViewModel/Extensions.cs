@@ -32,7 +32,7 @@ namespace UserManager.ViewModel
         }
         public static bool PropertyChanged(this string origVal, string newVal)
         {
-            if (origVal == null && newVal.Equals(""))
+            if (string.IsNullOrEmpty(origVal) && newVal.Equals(""))
                 return false;
 
             if (origVal == null || newVal.Equals(""))
@@ -73,7 +73,7 @@ namespace UserManager.ViewModel
         {
             foreach (var entityBase in collection)
             {
-                if (entityBase.Id.EndsWith(entityId))
+                if (entityBase.Id.Equals(entityId))
                     return entityBase;
             }
             return null;

@@ -130,7 +130,7 @@ namespace UserManager.Model
                 return (Users[ScanIndex] != null);
             }
 
-            return true;
+            return (Users[ScanIndex] != null);
         }
 
         private int IVVerifyScore(int IDKitScore)
