@@ -395,29 +395,28 @@ namespace Neurotec.Biometrics
 			GCHandle[] array = new GCHandle[num];
 			IntPtr[] array2 = new IntPtr[num];
 			int[] array3 = new int[num];
-			for (int i = 0; i != num; i++)
-			{
-				if (templates[i] == null)
-				{
-					for (int j = 0; j != i; j++)
-					{
-						array[j].Free();
-					}
-					throw new ArgumentException();
-				}
-				array[i] = GCHandle.Alloc(templates[i], GCHandleType.Pinned);
-				array2[i] = array[i].AddrOfPinnedObject();
-				array3[i] = templates[i].Length;
-			}
 			try
 			{
+				for (int i = 0; i != num; i++)
+				{
+					if (templates[i] == null)
+					{
+						throw new ArgumentException();
+					}
+					array[i] = GCHandle.Alloc(templates[i], GCHandleType.Pinned);
+					array2[i] = array[i].AddrOfPinnedObject();
+					array3[i] = templates[i].Length;
+				}
 				return GeneralizeUnpacked(array2, array3, out baseTemplateIndex);
 			}
 			finally
 			{
 				for (int j = 0; j != num; j++)
 				{
-					array[j].Free();
+					if (array[j].IsAllocated)
+					{
+						array[j].Free();
+					}
 				}
 			}
 		}
@@ -458,29 +457,28 @@ namespace Neurotec.Biometrics
 			GCHandle[] array = new GCHandle[num];
 			IntPtr[] array2 = new IntPtr[num];
 			int[] array3 = new int[num];
-			for (int i = 0; i != num; i++)
-			{
-				if (templates[i] == null)
-				{
-					for (int j = 0; j != i; j++)
-					{
-						array[j].Free();
-					}
-					throw new ArgumentException();
-				}
-				array[i] = GCHandle.Alloc(templates[i], GCHandleType.Pinned);
-				array2[i] = array[i].AddrOfPinnedObject();
-				array3[i] = templates[i].Length;
-			}
 			try
 			{
+				for (int i = 0; i != num; i++)
+				{
+					if (templates[i] == null)
+					{
+						throw new ArgumentException();
+					}
+					array[i] = GCHandle.Alloc(templates[i], GCHandleType.Pinned);
+					array2[i] = array[i].AddrOfPinnedObject();
+					array3[i] = templates[i].Length;
+				}
 				return Generalize(array2, array3, buffer, bufferSize, out baseTemplateIndex);
 			}
 			finally
 			{
 				for (int j = 0; j != num; j++)
 				{
-					array[j].Free();
+					if (array[j].IsAllocated)
+					{
+						array[j].Free();
+					}
 				}
 			}
 		}

@@ -175,7 +175,6 @@ namespace UserManager.Model
                     ((IMatchingEngine)this).Errors.Add(ex.Message);
                 }
 
-                return VFTemplates[ScanIndex] != null;
             }
 
             return VFTemplates[ScanIndex] != null;

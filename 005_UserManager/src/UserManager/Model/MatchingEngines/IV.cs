@@ -127,7 +127,6 @@ namespace UserManager.Model
 
                 }
 
-                return (Users[ScanIndex] != null);
             }
 
             return (Users[ScanIndex] != null);
