@@ -534,11 +534,11 @@ namespace Neurotec.Biometrics
 		{
 			get
 			{
-				return (VfeTemplateSize)(int)GetParameter(100);
+				return (VfeTemplateSize)(int)GetParameter(ParameterTemplateSize);
 			}
 			set
 			{
-				SetParameter(100, (int)value);
+				SetParameter(ParameterTemplateSize, (int)value);
 			}
 		}
 
@@ -546,11 +546,11 @@ namespace Neurotec.Biometrics
 		{
 			get
 			{
-				return (VfeReturnedImage)(int)GetParameter(190);
+				return (VfeReturnedImage)(int)GetParameter(ParameterReturnedImage);
 			}
 			set
 			{
-				SetParameter(190, (int)value);
+				SetParameter(ParameterReturnedImage, (int)value);
 			}
 		}
 
@@ -558,11 +558,11 @@ namespace Neurotec.Biometrics
 		{
 			get
 			{
-				return (uint)GetParameter(1000);
+				return (uint)GetParameter(ParameterMode);
 			}
 			set
 			{
-				SetParameter(1000, value);
+				SetParameter(ParameterMode, value);
 			}
 		}
 
@@ -570,11 +570,11 @@ namespace Neurotec.Biometrics
 		{
 			get
 			{
-				return (bool)GetParameter(900);
+				return (bool)GetParameter(ParameterUseQuality);
 			}
 			set
 			{
-				SetParameter(900, value);
+				SetParameter(ParameterUseQuality, value);
 			}
 		}
 
@@ -582,11 +582,11 @@ namespace Neurotec.Biometrics
 		{
 			get
 			{
-				return (byte)GetParameter(910);
+				return (byte)GetParameter(ParameterQualityThreshold);
 			}
 			set
 			{
-				SetParameter(910, value);
+				SetParameter(ParameterQualityThreshold, value);
 			}
 		}
 
@@ -594,11 +594,11 @@ namespace Neurotec.Biometrics
 		{
 			get
 			{
-				return (int)GetParameter(300);
+				return (int)GetParameter(ParameterGeneralizationThreshold);
 			}
 			set
 			{
-				SetParameter(300, value);
+				SetParameter(ParameterGeneralizationThreshold, value);
 			}
 		}
 
@@ -606,11 +606,11 @@ namespace Neurotec.Biometrics
 		{
 			get
 			{
-				return (byte)GetParameter(301);
+				return (byte)GetParameter(ParameterGeneralizationMaximalRotation);
 			}
 			set
 			{
-				SetParameter(301, value);
+				SetParameter(ParameterGeneralizationMaximalRotation, value);
 			}
 		}
 	}
