@@ -247,31 +247,31 @@ namespace Neurotec.Biometrics
 			{
 				throw new ArgumentNullException("buffer");
 			}
-			GCHandle gCHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+			GCHandle gcBuffer = GCHandle.Alloc(buffer, GCHandleType.Pinned);
 			try
 			{
-				return Extract(width, height, stride, horzResolution, vertResolution, pixels, position, impressionType, gCHandle.AddrOfPinnedObject(), buffer.Length);
+				return Extract(width, height, stride, horzResolution, vertResolution, pixels, position, impressionType, gcBuffer.AddrOfPinnedObject(), buffer.Length);
 			}
 			finally
 			{
-				gCHandle.Free();
+				gcBuffer.Free();
 			}
 		}
 
 		public byte[] Extract(ushort width, ushort height, uint stride, ushort horzResolution, ushort vertResolution, IntPtr pixels, NFPosition position, NFImpressionType impressionType)
 		{
-			NFRecord nFRecord = ExtractUnpacked(width, height, stride, horzResolution, vertResolution, pixels, position, impressionType);
-			if (nFRecord == null)
+			NFRecord record = ExtractUnpacked(width, height, stride, horzResolution, vertResolution, pixels, position, impressionType);
+			if (record == null)
 			{
 				return null;
 			}
 			try
 			{
-				return nFRecord.Save();
+				return record.Save();
 			}
 			finally
 			{
-				nFRecord.Dispose();
+				record.Dispose();
 			}
 		}
 
@@ -298,31 +298,31 @@ namespace Neurotec.Biometrics
 			{
 				throw new ArgumentNullException("buffer");
 			}
-			GCHandle gCHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+			GCHandle gcBuffer = GCHandle.Alloc(buffer, GCHandleType.Pinned);
 			try
 			{
-				return Extract(image, position, impressionType, gCHandle.AddrOfPinnedObject(), buffer.Length);
+				return Extract(image, position, impressionType, gcBuffer.AddrOfPinnedObject(), buffer.Length);
 			}
 			finally
 			{
-				gCHandle.Free();
+				gcBuffer.Free();
 			}
 		}
 
 		public byte[] Extract(NGrayscaleImage image, NFPosition position, NFImpressionType impressionType)
 		{
-			NFRecord nFRecord = ExtractUnpacked(image, position, impressionType);
-			if (nFRecord == null)
+			NFRecord record = ExtractUnpacked(image, position, impressionType);
+			if (record == null)
 			{
 				return null;
 			}
 			try
 			{
-				return nFRecord.Save();
+				return record.Save();
 			}
 			finally
 			{
-				nFRecord.Dispose();
+				record.Dispose();
 			}
 		}
 
@@ -365,18 +365,18 @@ namespace Neurotec.Biometrics
 			{
 				templateSizes = new int[0];
 			}
-			int num = templates.Length;
-			if (num != templateSizes.Length)
+			int templateCount = templates.Length;
+			if (templateCount != templateSizes.Length)
 			{
 				throw new ArgumentException("templates and templateSizes lengths do not match");
 			}
-			UIntPtr[] array = new UIntPtr[num];
-			for (int i = 0; i != num; i++)
+			UIntPtr[] nativeTemplateSizes = new UIntPtr[templateCount];
+			for (int i = 0; i != templateCount; i++)
 			{
-				array[i] = new UIntPtr((uint)templateSizes[i]);
+				nativeTemplateSizes[i] = new UIntPtr((uint)templateSizes[i]);
 			}
 			IntPtr handle;
-			NResult.Check(VfeGeneralizeUnpacked(base.Handle, num, templates, array, out handle, out baseTemplateIndex));
+			NResult.Check(VfeGeneralizeUnpacked(base.Handle, templateCount, templates, nativeTemplateSizes, out handle, out baseTemplateIndex));
 			GC.KeepAlive(this);
 			if (handle != IntPtr.Zero)
 			{
@@ -391,31 +391,31 @@ namespace Neurotec.Biometrics
 			{
 				templates = new byte[0][];
 			}
-			int num = templates.Length;
-			GCHandle[] array = new GCHandle[num];
-			IntPtr[] array2 = new IntPtr[num];
-			int[] array3 = new int[num];
+			int templateCount = templates.Length;
+			GCHandle[] gcTemplates = new GCHandle[templateCount];
+			IntPtr[] templatePointers = new IntPtr[templateCount];
+			int[] templateSizes = new int[templateCount];
 			try
 			{
-				for (int i = 0; i != num; i++)
+				for (int i = 0; i != templateCount; i++)
 				{
 					if (templates[i] == null)
 					{
 						throw new ArgumentException();
 					}
-					array[i] = GCHandle.Alloc(templates[i], GCHandleType.Pinned);
-					array2[i] = array[i].AddrOfPinnedObject();
-					array3[i] = templates[i].Length;
+					gcTemplates[i] = GCHandle.Alloc(templates[i], GCHandleType.Pinned);
+					templatePointers[i] = gcTemplates[i].AddrOfPinnedObject();
+					templateSizes[i] = templates[i].Length;
 				}
-				return GeneralizeUnpacked(array2, array3, out baseTemplateIndex);
+				return GeneralizeUnpacked(templatePointers, templateSizes, out baseTemplateIndex);
 			}
 			finally
 			{
-				for (int j = 0; j != num; j++)
+				for (int j = 0; j != templateCount; j++)
 				{
-					if (array[j].IsAllocated)
+					if (gcTemplates[j].IsAllocated)
 					{
-						array[j].Free();
+						gcTemplates[j].Free();
 					}
 				}
 			}
@@ -431,18 +431,18 @@ namespace Neurotec.Biometrics
 			{
 				templateSizes = new int[0];
 			}
-			int num = templates.Length;
-			if (num != templateSizes.Length)
+			int templateCount = templates.Length;
+			if (templateCount != templateSizes.Length)
 			{
 				throw new ArgumentException("templates and templateSizes lengths do not match");
 			}
-			UIntPtr[] array = new UIntPtr[num];
-			for (int i = 0; i != num; i++)
+			UIntPtr[] nativeTemplateSizes = new UIntPtr[templateCount];
+			for (int i = 0; i != templateCount; i++)
 			{
-				array[i] = new UIntPtr((uint)templateSizes[i]);
+				nativeTemplateSizes[i] = new UIntPtr((uint)templateSizes[i]);
 			}
 			UIntPtr size;
-			NResult.Check(VfeGeneralize(base.Handle, num, templates, array, buffer, new UIntPtr((uint)bufferSize), out size, out baseTemplateIndex));
+			NResult.Check(VfeGeneralize(base.Handle, templateCount, templates, nativeTemplateSizes, buffer, new UIntPtr((uint)bufferSize), out size, out baseTemplateIndex));
 			GC.KeepAlive(this);
 			return (int)size.ToUInt32();
 		}
@@ -453,31 +453,31 @@ namespace Neurotec.Biometrics
 			{
 				templates = new byte[0][];
 			}
-			int num = templates.Length;
-			GCHandle[] array = new GCHandle[num];
-			IntPtr[] array2 = new IntPtr[num];
-			int[] array3 = new int[num];
+			int templateCount = templates.Length;
+			GCHandle[] gcTemplates = new GCHandle[templateCount];
+			IntPtr[] templatePointers = new IntPtr[templateCount];
+			int[] templateSizes = new int[templateCount];
 			try
 			{
-				for (int i = 0; i != num; i++)
+				for (int i = 0; i != templateCount; i++)
 				{
 					if (templates[i] == null)
 					{
 						throw new ArgumentException();
 					}
-					array[i] = GCHandle.Alloc(templates[i], GCHandleType.Pinned);
-					array2[i] = array[i].AddrOfPinnedObject();
-					array3[i] = templates[i].Length;
+					gcTemplates[i] = GCHandle.Alloc(templates[i], GCHandleType.Pinned);
+					templatePointers[i] = gcTemplates[i].AddrOfPinnedObject();
+					templateSizes[i] = templates[i].Length;
 				}
-				return Generalize(array2, array3, buffer, bufferSize, out baseTemplateIndex);
+				return Generalize(templatePointers, templateSizes, buffer, bufferSize, out baseTemplateIndex);
 			}
 			finally
 			{
-				for (int j = 0; j != num; j++)
+				for (int j = 0; j != templateCount; j++)
 				{
-					if (array[j].IsAllocated)
+					if (gcTemplates[j].IsAllocated)
 					{
-						array[j].Free();
+						gcTemplates[j].Free();
 					}
 				}
 			}
@@ -489,31 +489,31 @@ namespace Neurotec.Biometrics
 			{
 				throw new ArgumentNullException("buffer");
 			}
-			GCHandle gCHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+			GCHandle gcBuffer = GCHandle.Alloc(buffer, GCHandleType.Pinned);
 			try
 			{
-				return Generalize(templates, gCHandle.AddrOfPinnedObject(), buffer.Length, out baseTemplateIndex);
+				return Generalize(templates, gcBuffer.AddrOfPinnedObject(), buffer.Length, out baseTemplateIndex);
 			}
 			finally
 			{
-				gCHandle.Free();
+				gcBuffer.Free();
 			}
 		}
 
 		public byte[] Generalize(byte[][] templates, out int baseTemplateIndex)
 		{
-			NFRecord nFRecord = GeneralizeUnpacked(templates, out baseTemplateIndex);
-			if (nFRecord == null)
+			NFRecord record = GeneralizeUnpacked(templates, out baseTemplateIndex);
+			if (record == null)
 			{
 				return null;
 			}
 			try
 			{
-				return nFRecord.Save();
+				return record.Save();
 			}
 			finally
 			{
-				nFRecord.Dispose();
+				record.Dispose();
 			}
 		}
 
