@@ -45,57 +45,57 @@ namespace Neurotec.Biometrics
 
 		public const ushort ParameterMode = 1000;
 
-		public const uint ModeGeneral = 0x0;
+		public const uint ModeGeneral = 0;
 
-		public const uint ModeDigitalPersonaUareU = 0x64;
+		public const uint ModeDigitalPersonaUareU = 100;
 
-		public const uint ModeBiometrikaFX2000 = 0xc8;
+		public const uint ModeBiometrikaFX2000 = 200;
 
-		public const uint ModeBiometrikaFX3000 = 0xc9;
+		public const uint ModeBiometrikaFX3000 = 201;
 
-		public const uint ModeKeytronicSecureDesktop = 0x12c;
+		public const uint ModeKeytronicSecureDesktop = 300;
 
-		public const uint ModeIdentixTouchView = 0x190;
+		public const uint ModeIdentixTouchView = 400;
 
-		public const uint ModeIdentixDfr2090 = 0x191;
+		public const uint ModeIdentixDfr2090 = 401;
 
-		public const uint ModePreciseBiometrics100CS = 0x1f4;
+		public const uint ModePreciseBiometrics100CS = 500;
 
-		public const uint ModeUpekTouchChip = 0x258;
+		public const uint ModeUpekTouchChip = 600;
 
-		public const uint ModeIdenticatorTechnologyDF90 = 0x2bc;
+		public const uint ModeIdenticatorTechnologyDF90 = 700;
 
-		public const uint ModeAuthentecAFS2 = 0x320;
+		public const uint ModeAuthentecAFS2 = 800;
 
-		public const uint ModeAuthentecAes4000 = 0x32a;
+		public const uint ModeAuthentecAes4000 = 810;
 
-		public const uint ModeAuthentecAes2501B = 0x32b;
+		public const uint ModeAuthentecAes2501B = 811;
 
-		public const uint ModeAtmelFingerchip = 0x384;
+		public const uint ModeAtmelFingerchip = 900;
 
-		public const uint ModeBmfBlp100 = 0x3e8;
+		public const uint ModeBmfBlp100 = 1000;
 
-		public const uint ModeSecugenHamster = 0x44c;
+		public const uint ModeSecugenHamster = 1100;
 
-		public const uint ModeEthentica = 0x4b0;
+		public const uint ModeEthentica = 1200;
 
-		public const uint ModeCrossMatchVerifier300 = 0x514;
+		public const uint ModeCrossMatchVerifier300 = 1300;
 
-		public const uint ModeNitgenFingkeyHamster = 0x578;
+		public const uint ModeNitgenFingkeyHamster = 1400;
 
-		public const uint ModeTestechBioI = 0x5dc;
+		public const uint ModeTestechBioI = 1500;
 
-		public const uint ModeDigentIzzix = 0x640;
+		public const uint ModeDigentIzzix = 1600;
 
-		public const uint ModeStartekFM200 = 0x6a4;
+		public const uint ModeStartekFM200 = 1700;
 
-		public const uint ModeFujitsuMbf200 = 0x708;
+		public const uint ModeFujitsuMbf200 = 1800;
 
-		public const uint ModeFutronicFS80 = 0x76c;
+		public const uint ModeFutronicFS80 = 1900;
 
-		public const uint ModeLighTuningLttC500 = 0x7d0;
+		public const uint ModeLighTuningLttC500 = 2000;
 
-		public const uint ModeTacomaCmos = 0x834;
+		public const uint ModeTacomaCmos = 2100;
 
 		protected static readonly NGetParameter getParameter = VfeGetParameter;
 
