@@ -469,9 +469,9 @@ namespace Neurotec.Biometrics
 		{
 			if (bufferLength < 0) throw new ArgumentOutOfRangeException("bufferLength", "bufferLength is less than zero");
 
-			IntPtr pPtr;
-			NResult.Check(VfmMatchDetailsDeserialize(buffer, new UIntPtr((uint)bufferLength), out pPtr));
-			return new VfmMatchDetails(pPtr, true);
+			IntPtr pMatchDetails;
+			NResult.Check(VfmMatchDetailsDeserialize(buffer, new UIntPtr((uint)bufferLength), out pMatchDetails));
+			return new VfmMatchDetails(pMatchDetails, true);
 		}
 
 		public static VfmMatchDetails Deserialize(byte[] buffer)
