@@ -54,7 +54,7 @@ namespace UserManager.Model
 
         public bool SetLicence(string Mode, string LicenceKey)
         {
-            ((IMatchingEngine)this).Errors.Clear();
+            Errors.Clear();
 
             if (!Licensed)
             {
@@ -72,7 +72,7 @@ namespace UserManager.Model
                         VFExtInstance = null;
                         VFMatInstance = null;
 
-                        ((IMatchingEngine)this).Errors.Add("Failed To Obtain Licence (" + Mode + ")");
+                        Errors.Add("Failed To Obtain Licence (" + Mode + ")");
                     }
                 }
                 catch (Exception ex)
@@ -80,8 +80,8 @@ namespace UserManager.Model
                     VFExtInstance = null;
                     VFMatInstance = null;
 
-                    ((IMatchingEngine)this).Errors.Add("Failed To Obtain Licence (" + Mode + ")");
-                    ((IMatchingEngine)this).Errors.Add(ex.Message);
+                    Errors.Add("Failed To Obtain Licence (" + Mode + ")");
+                    Errors.Add(ex.Message);
                 }
             }
 
@@ -90,7 +90,7 @@ namespace UserManager.Model
 
         public bool Extract(MatchingMode Mode, byte[] ScannerImage, int ScanIndex)
         {
-            ((IMatchingEngine)this).Errors.Clear();
+            Errors.Clear();
 
             if (!Extracted[ScanIndex])
             {
@@ -157,13 +157,13 @@ namespace UserManager.Model
                             VFTemplates[ScanIndex] = null;
                             FCTemplates[ScanIndex] = null;
 
-                            ((IMatchingEngine)this).Errors.Add("Failed To Extract Template (" + Mode.Code + ")");
+                            Errors.Add("Failed To Extract Template (" + Mode.Code + ")");
                         }
                     }
                     else
                     {
-                        ((IMatchingEngine)this).Errors.Add("Failed To Extract Template (" + Mode.Code + ")");
-                        ((IMatchingEngine)this).Errors.Add("Failed To Obtain Licence");
+                        Errors.Add("Failed To Extract Template (" + Mode.Code + ")");
+                        Errors.Add("Failed To Obtain Licence");
                     }
                 }
                 catch (Exception ex)
@@ -171,8 +171,8 @@ namespace UserManager.Model
                     VFTemplates[ScanIndex] = null;
                     FCTemplates[ScanIndex] = null;
 
-                    ((IMatchingEngine)this).Errors.Add("Failed To Extract Template (" + Mode.Code + ")");
-                    ((IMatchingEngine)this).Errors.Add(ex.Message);
+                    Errors.Add("Failed To Extract Template (" + Mode.Code + ")");
+                    Errors.Add(ex.Message);
                 }
 
             }
@@ -183,7 +183,7 @@ namespace UserManager.Model
         public int Verify(MatchingMode Mode)
         {
             int Score = 0;
-            ((IMatchingEngine)this).Errors.Clear();
+            Errors.Clear();
 
             if (Mode.Code.Equals("FC") || Mode.Code.Equals("CF"))
                 Score = 100;
@@ -201,26 +201,26 @@ namespace UserManager.Model
                                 Score = VFMatInstance.Verify(Mode.DBTemplate.Template, VFTemplates[0].Template);
 
                                 if (Score > 0)
-                                    ((IMatchingEngine)this).Errors.Add(EnrolmentManager.VerifySuccess + " (" + Mode.Code + ") : Score = " + Score.ToString());
+                                    Errors.Add(EnrolmentManager.VerifySuccess + " (" + Mode.Code + ") : Score = " + Score.ToString());
                                 else
-                                    ((IMatchingEngine)this).Errors.Add(EnrolmentManager.VerifyFailed + " (" + Mode.Code + ")");
+                                    Errors.Add(EnrolmentManager.VerifyFailed + " (" + Mode.Code + ")");
                             }
                         }
                         else
-                            ((IMatchingEngine)this).Errors.Add(EnrolmentManager.VerifyFailed + " (" + Mode.Code + ")");
+                            Errors.Add(EnrolmentManager.VerifyFailed + " (" + Mode.Code + ")");
                     }
                     else
                     {
-                        ((IMatchingEngine)this).Errors.Add(EnrolmentManager.VerifyFailed + " (" + Mode.Code + ")");
-                        ((IMatchingEngine)this).Errors.Add("Failed To Obtain Licence");
+                        Errors.Add(EnrolmentManager.VerifyFailed + " (" + Mode.Code + ")");
+                        Errors.Add("Failed To Obtain Licence");
                     }
                 }
                 catch (Exception ex)
                 {
                     Score = 0;
 
-                    ((IMatchingEngine)this).Errors.Add(EnrolmentManager.VerifyFailed + " (" + Mode.Code + ")");
-                    ((IMatchingEngine)this).Errors.Add(ex.Message);
+                    Errors.Add(EnrolmentManager.VerifyFailed + " (" + Mode.Code + ")");
+                    Errors.Add(ex.Message);
                 }
             }
 
@@ -229,7 +229,7 @@ namespace UserManager.Model
 
         public int Enrol(MatchingMode Mode)
         {
-            ((IMatchingEngine)this).Errors.Clear();
+            Errors.Clear();
 
             if (EnrolledScore == null)
             {
@@ -245,33 +245,33 @@ namespace UserManager.Model
                             EnrolledScore = VFMatInstance.Verify(VFTemplates[0].Template, VFTemplates[1].Template);
 
                             if (EnrolledScore > 0)
-                                ((IMatchingEngine)this).Errors.Add(EnrolmentManager.EnrolSuccess + " (" + Mode.Code + ") : Score = " + EnrolledScore.ToString());
+                                Errors.Add(EnrolmentManager.EnrolSuccess + " (" + Mode.Code + ") : Score = " + EnrolledScore.ToString());
                             else
-                                ((IMatchingEngine)this).Errors.Add(EnrolmentManager.EnrolFailed + " (" + Mode.Code + ")");
+                                Errors.Add(EnrolmentManager.EnrolFailed + " (" + Mode.Code + ")");
                         }
                         else
-                            ((IMatchingEngine)this).Errors.Add(EnrolmentManager.EnrolFailed + " (" + Mode.Code + ")");
+                            Errors.Add(EnrolmentManager.EnrolFailed + " (" + Mode.Code + ")");
                     }
                     else
                     {
-                        ((IMatchingEngine)this).Errors.Add(EnrolmentManager.EnrolFailed + " (" + Mode.Code + ")");
-                        ((IMatchingEngine)this).Errors.Add("Failed To Obtain Licence");
+                        Errors.Add(EnrolmentManager.EnrolFailed + " (" + Mode.Code + ")");
+                        Errors.Add("Failed To Obtain Licence");
                     }
                 }
                 catch (Exception ex)
                 {
                     EnrolledScore = 0;
 
-                    ((IMatchingEngine)this).Errors.Add(EnrolmentManager.EnrolFailed + " (" + Mode.Code + ")");
-                    ((IMatchingEngine)this).Errors.Add(ex.Message);
+                    Errors.Add(EnrolmentManager.EnrolFailed + " (" + Mode.Code + ")");
+                    Errors.Add(ex.Message);
                 }
             }
             else
             {
                 if (EnrolledScore > 0)
-                    ((IMatchingEngine)this).Errors.Add(EnrolmentManager.EnrolSuccess + " (" + Mode.Code + ") : Score = " + EnrolledScore.ToString());
+                    Errors.Add(EnrolmentManager.EnrolSuccess + " (" + Mode.Code + ") : Score = " + EnrolledScore.ToString());
                 else
-                    ((IMatchingEngine)this).Errors.Add(EnrolmentManager.EnrolFailed + " (" + Mode.Code + ")");
+                    Errors.Add(EnrolmentManager.EnrolFailed + " (" + Mode.Code + ")");
             }
 
             return EnrolledScore.Value;
@@ -279,7 +279,7 @@ namespace UserManager.Model
 
         public PersonPreview Identify(MatchingMode Mode, List<FPrintTemplate> FPrintDB)
         {
-            ((IMatchingEngine)this).Errors.Clear();
+            Errors.Clear();
 
             PersonPreview Person = null;
 
@@ -318,26 +318,26 @@ namespace UserManager.Model
 
                             if (TheMatch != null)
                             {
-                                ((IMatchingEngine)this).Errors.Add(EnrolmentManager.IdentifySuccess + " (" + Mode.Code + ") : Score = " + TheMatch.Score.ToString());
+                                Errors.Add(EnrolmentManager.IdentifySuccess + " (" + Mode.Code + ") : Score = " + TheMatch.Score.ToString());
 
                                 Person = new PersonPreview(TheMatch.PersonId, TheMatch.PersonType);
                             }
                             else
-                                ((IMatchingEngine)this).Errors.Add(EnrolmentManager.IdentifyFailed + " (" + Mode.Code + ")");
+                                Errors.Add(EnrolmentManager.IdentifyFailed + " (" + Mode.Code + ")");
                         }
                         else
-                            ((IMatchingEngine)this).Errors.Add(EnrolmentManager.IdentifyFailed + " (" + Mode.Code + ")");
+                            Errors.Add(EnrolmentManager.IdentifyFailed + " (" + Mode.Code + ")");
                     }
                     else
                     {
-                        ((IMatchingEngine)this).Errors.Add(EnrolmentManager.IdentifyFailed + " (" + Mode.Code + ")");
-                        ((IMatchingEngine)this).Errors.Add("Failed To Obtain Licence");
+                        Errors.Add(EnrolmentManager.IdentifyFailed + " (" + Mode.Code + ")");
+                        Errors.Add("Failed To Obtain Licence");
                     }
                 }
                 catch (Exception ex)
                 {
-                    ((IMatchingEngine)this).Errors.Add(EnrolmentManager.IdentifyFailed + " (" + Mode.Code + ")");
-                    ((IMatchingEngine)this).Errors.Add(ex.Message);
+                    Errors.Add(EnrolmentManager.IdentifyFailed + " (" + Mode.Code + ")");
+                    Errors.Add(ex.Message);
                 }
             }
 
