@@ -39,7 +39,7 @@ namespace UserManager.Model
 
                 var tickStart = System.Environment.TickCount;
                 int iImgQuality = 0;
-                int i_SGNoFingerQuality = 0;
+                int iBestQuality = 0;
                 while(iError == 57 && ((System.Environment.TickCount - tickStart) < CaptureTimeout))
                 {
                     iError = m_FPM.GetImage(iFPBuff);
@@ -48,9 +48,9 @@ namespace UserManager.Model
                         iError = m_FPM.GetImageQuality(ImageWidth, ImageHeight, iFPBuff, ref iImgQuality);
                         if(iError == 0)
                         {
-                            if (iImgQuality > i_SGNoFingerQuality)
+                            if (iImgQuality > iBestQuality)
                             {
-                                i_SGNoFingerQuality = iImgQuality;
+                                iBestQuality = iImgQuality;
                             }
                             if(iImgQuality < ImageQuality)
                             {
@@ -72,7 +72,7 @@ namespace UserManager.Model
 
                 if (iError == 0)
                 {
-                    if (i_SGNoFingerQuality < EnrolWarningLevel)
+                    if (iBestQuality < EnrolWarningLevel)
                     {
                     }
                 }
@@ -81,10 +81,10 @@ namespace UserManager.Model
                     iFPBuff = null;
                     if(iError == 57)
                     {
-                        if(i_SGNoFingerQuality > 0)
+                        if(iBestQuality > 0)
                         {
                             Errors.Add("Failed To Capture Image");
-                            Errors.Add("Insufficient Image Quality (" + i_SGNoFingerQuality.ToString() + ")");
+                            Errors.Add("Insufficient Image Quality (" + iBestQuality.ToString() + ")");
                         }
                         else
                         {
