@@ -1054,8 +1054,7 @@ namespace Fenlaza.IEngine
             }
             GC.KeepAlive(user);
 
-            String result = System.Text.Encoding.UTF8.GetString(valueArray, 0, valueArray.Length - 1);
-            return result;
+            return System.Text.Encoding.UTF8.GetString(valueArray, 0, valueArray.Length - 1);
         }
 
         public static void ClearTag(UserWrapper user, String name)
@@ -1155,8 +1154,7 @@ namespace Fenlaza.IEngine
             }
             GC.KeepAlive(user);
 
-            String name = System.Text.Encoding.UTF8.GetString(nameArray, 0, nameArray.Length - 1);
-            return name;
+            return System.Text.Encoding.UTF8.GetString(nameArray, 0, nameArray.Length - 1);
         }
 
         public static byte[] ConvertBmp2RawImage(byte[] image, out Int32 width, out Int32 height)
