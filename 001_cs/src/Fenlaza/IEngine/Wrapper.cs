@@ -980,16 +980,16 @@ namespace Fenlaza.IEngine
 
         public static void DeserializeUser(UserWrapper user, byte[] buffer)
         {
-            using (var b = new BufferWrapper(buffer))
+            using (var nativeBuffer = new BufferWrapper(buffer))
             {
-                int res = Dll.IEngine_DeserializeUser(user.IEngineUser, b.Buffer);
+                int res = Dll.IEngine_DeserializeUser(user.IEngineUser, nativeBuffer.Buffer);
                 if (res != (int)IEngineExceptionCode.Ok)
                 {
                     throw new IEngineException(res);
                 }
                 user.UpdatePressure(buffer.Length);
                 GC.KeepAlive(user);
-                GC.KeepAlive(b);
+                GC.KeepAlive(nativeBuffer);
             }
         }
 
