@@ -1177,9 +1177,9 @@ namespace Fenlaza.IEngine
 				{
 					CheckUser(user);
 
-					int _tmp = 0;
+					int matchingFingersCount = 0;
 
-					score = Connection.MatchUser(user.Data, id, out _tmp);
+					score = Connection.MatchUser(user.Data, id, out matchingFingersCount);
 				}
 			}
 		}
@@ -1198,12 +1198,12 @@ namespace Fenlaza.IEngine
 				{
 					CheckUser(user);
 
-					int bestIndex = 0, score = 0;
-					score = Connection.MatchUser(user.Data, id, out bestIndex);
+					int matchingFingersCount = 0, score = 0;
+					score = Connection.MatchUser(user.Data, id, out matchingFingersCount);
 
 					if (score > 0 || Threshold == 0)
 					{
-						return new MatchResult(id, score, -1, bestIndex);
+						return new MatchResult(id, score, -1, matchingFingersCount);
 					}
 
 					return new MatchResult();
@@ -1240,9 +1240,9 @@ namespace Fenlaza.IEngine
 					CheckUser(user1);
 					CheckUser(user2);
 
-					int _tmp = 0;
+					int matchingFingersCount = 0;
 					
-					score = Connection.MatchUsers(user1.Data, user2.Data, out _tmp);
+					score = Connection.MatchUsers(user1.Data, user2.Data, out matchingFingersCount);
 				}
 			}
 		}
@@ -1263,12 +1263,12 @@ namespace Fenlaza.IEngine
 					CheckUser(user1);
 					CheckUser(user2);
 
-					int bestIndex = 0;
-					int score = Connection.MatchUsers(user1.Data, user2.Data, out bestIndex);
+					int matchingFingersCount = 0;
+					int score = Connection.MatchUsers(user1.Data, user2.Data, out matchingFingersCount);
 
 					if (score > 0 || Threshold == 0)
 					{
-						return new MatchResult(0, score, -1, bestIndex);
+						return new MatchResult(0, score, -1, matchingFingersCount);
 					}
 
 					return new MatchResult();
