@@ -593,9 +593,7 @@ namespace Fenlaza.IEngine
 		{
 			using (GlobalLock.Read())
 			{
-				byte[] result = Connection.ConvertImage(image, format);
-
-				return result;
+				return Connection.ConvertImage(image, format);
 			}
 		}
 
@@ -616,9 +614,7 @@ namespace Fenlaza.IEngine
 		{
 			using (GlobalLock.Read())
 			{
-				int cls = Connection.GetFingerprintClass(image);
-
-				return (FingerprintClass)cls;
+				return (FingerprintClass)Connection.GetFingerprintClass(image);
 			}
 		}
 
@@ -636,9 +632,7 @@ namespace Fenlaza.IEngine
 		{
 			using (GlobalLock.Read())
 			{
-				int presence = Connection.GetFingerprintPresence(image);
-
-				return presence;
+				return Connection.GetFingerprintPresence(image);
 			}
 		}
 
