@@ -718,7 +718,7 @@ namespace Fenlaza.IEngine
 
 
 		// Direct call to wrapper
-		public void ImportCmpactTemplate(UserWrapper user, byte[] templateData, FingerPosition position)
+		public void ImportCompactTemplate(UserWrapper user, byte[] templateData, FingerPosition position)
 		{
 			SelectConnection();
 
