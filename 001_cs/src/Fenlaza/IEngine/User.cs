@@ -1406,21 +1406,21 @@ namespace Fenlaza.IEngine
 
 		internal static UserWrapper GetFingerprintRange(UserWrapper user, int from, int to)
 		{
-			UserWrapper user2 = new UserWrapper();
+			UserWrapper range = new UserWrapper();
 			try {
 				if (to - from > 0) {
-					Wrapper.DeserializeUser(user2, Wrapper.SerializeUser(user, true));
+					Wrapper.DeserializeUser(range, Wrapper.SerializeUser(user, true));
 					int count = Wrapper.GetFingerprintCount(user);
 					for (int i = count - 1; i >= 0; --i) {
 						if (i < from || i >= to)
-							Wrapper.RemoveFingerprint(user2, i);
+							Wrapper.RemoveFingerprint(range, i);
 					}
 				}
 			} catch {
-				user2.Dispose();
+				range.Dispose();
 				throw;
 			}
-			return user2;
+			return range;
 		}
 
 		/// <summary>
@@ -1666,10 +1666,10 @@ namespace Fenlaza.IEngine
 				throw new IEngineException(IEngineExceptionCode.NullParam);
 
 			SharedLock[] locks = GetFpLocks();
-			SharedLock[] locks2 = new SharedLock[locks.Length + 1];
-			Array.Copy(locks, locks2, locks.Length);
-			locks2[locks2.Length - 1] = extra.Lock;
-			return locks2;
+			SharedLock[] allLocks = new SharedLock[locks.Length + 1];
+			Array.Copy(locks, allLocks, locks.Length);
+			allLocks[allLocks.Length - 1] = extra.Lock;
+			return allLocks;
 		}
 	}
 }
