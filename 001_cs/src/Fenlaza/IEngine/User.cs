@@ -1566,10 +1566,8 @@ namespace Fenlaza.IEngine
 		/// <returns>A copy of this instance.</returns>
 		public User Clone(bool withImages)
 		{
-			UserWrapper data;
 			using (Lock.Read()) {
-				data = Data.Clone(withImages);
-				return new User(data);
+				return new User(Data.Clone(withImages));
 			}
 		}
 
