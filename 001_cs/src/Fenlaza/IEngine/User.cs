@@ -90,7 +90,7 @@ namespace Fenlaza.IEngine
 		/// </summary>
 		/// 
 		/// <param name="serialized">The array of bytes, which contains the user to deserialize.</param>
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// The array of bytes doesn't contain a serialized User.</exception>
 		public User(byte[] serialized)
 		{
@@ -106,7 +106,7 @@ namespace Fenlaza.IEngine
 		/// 
 		/// <param name="serialized">The array of bytes, which contains the user to deserialize.</param>
 		/// 
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// The array of bytes doesn't contain a serialized User.</exception>
 		[Obsolete("IDKit parameter is no longer required.")]
 		public User(IDKit idkit, byte[] serialized)
@@ -171,7 +171,7 @@ namespace Fenlaza.IEngine
 		/// <param name="idkit">The IDKit instance to process the image</param>
 		/// <param name="image">The image containing face</param>
 		/// 
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// The  image doesn't contain a face that can be used for verification</exception>
 		/// 
 		public void AddFace(IDKit idkit, System.Drawing.Image image)
@@ -188,7 +188,7 @@ namespace Fenlaza.IEngine
 		/// <param name="minEyeDist">The minimum distance between the eyes in millimeters or zero for default scaling.</param>
 		/// <param name="maxEyeDist">The maximum distance between the eyes in millimeters or zero for default scaling.</param>
 		///
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// The  image doesn't contain a face that can be used for verification</exception>
 		/// 
 		public void AddFace(IDKit idkit, System.Drawing.Image image, int minEyeDist, int maxEyeDist)
@@ -214,7 +214,7 @@ namespace Fenlaza.IEngine
 		/// <param name="idkit">The IDKit instance to process the image</param>
 		/// <param name="image">The image containing face</param>
 		/// 
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// The  image doesn't contain a face that can be used for verification</exception>
 		/// 
 		public void AddFace(IDKit idkit, byte[] image)
@@ -231,7 +231,7 @@ namespace Fenlaza.IEngine
 		/// <param name="minEyeDist">The minimum distance between the eyes in millimeters or zero for default scaling.</param>
 		/// <param name="maxEyeDist">The maximum distance between the eyes in millimeters or zero for default scaling.</param>
 		/// 
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// The  image doesn't contain a face that can be used for verification</exception>
 		/// 
 		public void AddFace(IDKit idkit, byte[] image, int minEyeDist, int maxEyeDist)
@@ -259,7 +259,7 @@ namespace Fenlaza.IEngine
 		/// <param name="width">The width of the raw image</param>
 		/// <param name="height">The height of the raw image</param>
 		/// 
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// The  image doesn't contain a face that can be used for verification</exception>
 		/// 
 		public void AddFaceRAW(IDKit idkit, byte[] rawImage, int width, int height)
@@ -278,7 +278,7 @@ namespace Fenlaza.IEngine
 		/// <param name="minEyeDist">The minimum distance between the eyes in millimeters or zero for default scaling.</param>
 		/// <param name="maxEyeDist">The maximum distance between the eyes in millimeters or zero for default scaling.</param>
 		/// 
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// The  image doesn't contain a face that can be used for verification</exception>
 		/// 
 		public void AddFace(IDKit idkit, byte[] rawImage, int width, int height, int minEyeDist, int maxEyeDist)
@@ -321,7 +321,7 @@ namespace Fenlaza.IEngine
 		/// <param name="image">The image containing face</param>
 		/// <param name="faceIndex">The index of the face to be rewritted</param>
 		/// 
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// The  image doesn't contain a face that can be used for verification</exception>
 		/// 
 		public void SetFaceAt(IDKit idkit, int faceIndex, System.Drawing.Image image)
@@ -339,7 +339,7 @@ namespace Fenlaza.IEngine
 		/// <param name="minEyeDist">The minimum distance between the eyes in millimeters or zero for default scaling.</param>
 		/// <param name="maxEyeDist">The maximum distance between the eyes in millimeters or zero for default scaling.</param>
 		///
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// The  image doesn't contain a face that can be used for verification</exception>
 		/// 
 		public void SetFaceAt(IDKit idkit, int faceIndex, System.Drawing.Image image, int minEyeDist, int maxEyeDist)
@@ -366,7 +366,7 @@ namespace Fenlaza.IEngine
 		/// <param name="image">The image containing face</param>
 		/// <param name="faceIndex">The index of the face to be rewritted</param>
 		/// 
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// The  image doesn't contain a face that can be used for verification</exception>
 		/// 
 		public void SetFaceAt(IDKit idkit, int faceIndex, byte[] image)
@@ -384,7 +384,7 @@ namespace Fenlaza.IEngine
 		/// <param name="minEyeDist">The minimum distance between the eyes in millimeters or zero for default scaling.</param>
 		/// <param name="maxEyeDist">The maximum distance between the eyes in millimeters or zero for default scaling.</param>
 		/// 
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// The  image doesn't contain a face that can be used for verification</exception>
 		/// 
 		public void SetFaceAt(IDKit idkit, int faceIndex, byte[] image, int minEyeDist, int maxEyeDist)
@@ -413,7 +413,7 @@ namespace Fenlaza.IEngine
 		/// <param name="height">The height of the raw image</param>
 		/// <param name="faceIndex">The index of the face to be rewritted</param>
 		/// 
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// The  image doesn't contain a face that can be used for verification</exception>
 		/// 
 		public void SetFaceRAWAt(IDKit idkit, int faceIndex, byte[] rawImage, int width, int height)
@@ -433,7 +433,7 @@ namespace Fenlaza.IEngine
 		/// <param name="minEyeDist">The minimum distance between the eyes in millimeters or zero for default scaling.</param>
 		/// <param name="maxEyeDist">The maximum distance between the eyes in millimeters or zero for default scaling.</param>
 		/// 
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// The  image doesn't contain a face that can be used for verification</exception>
 		/// 
 		public void SetFaceRAWAt(IDKit idkit, int faceIndex, byte[] rawImage, int width, int height, int minEyeDist, int maxEyeDist)
@@ -1122,7 +1122,7 @@ namespace Fenlaza.IEngine
 		/// 
 		/// <param name="templ">The buffer containing the serialized template.</param>
 		/// <param name="format">Template format deserialize from.</param>
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// The template doesn't contain a valid instance of the specified fingerprint format.<br>
 		/// Platform: All</br></exception>
 		public void ImportTemplate(byte[] templ, TemplateFormat format)
@@ -1143,7 +1143,7 @@ namespace Fenlaza.IEngine
 		/// Serializes the whole User.
 		/// </summary>
 		/// <param name="format">USer export format.</param>
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// This exception is thrown if the fingerprint is empty, or the format doesn't contain such information.
 		/// <br>Platform: All</br></exception>
 		public byte[] ExportTemplate(TemplateFormat format)
@@ -1160,7 +1160,7 @@ namespace Fenlaza.IEngine
 		/// </summary>
 		/// 
 		/// <param name="faceIndex">The index of the face.</param>
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// This exception is thrown if the fingerprint is empty, or the format doesn't contain such information.
 		/// </exception>
 		public byte[] GetFaceTemplate(int faceIndex)
@@ -1177,7 +1177,7 @@ namespace Fenlaza.IEngine
 		/// </summary>
 		/// 
 		/// <param name="printIndex">The index of the print.</param>
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// This exception is thrown if the fingerprint is empty, or the format doesn't contain such information.
 		/// </exception>
 		public byte[] GetLargePrintTemplate(int printIndex)
@@ -1194,7 +1194,7 @@ namespace Fenlaza.IEngine
 		/// </summary>
 		/// 
 		/// <param name="irisIndex">The index of the iris.</param>
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// This exception is thrown if the fingerprint is empty, or the format doesn't contain such information.
 		/// </exception>
 		public byte[] GetIrisTemplate(int irisIndex)
@@ -1213,7 +1213,7 @@ namespace Fenlaza.IEngine
 		/// <param name="templ">The buffer containing the serialized compact template.</param>
 		/// <param name="position">Position of the imported compact finger.</param>
 		///
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// The template doesn't contain a valid instance of compact template.</exception>
 		///
 		public void ImportCompactTemplate(byte[] templ, FingerPosition position)
@@ -1232,7 +1232,7 @@ namespace Fenlaza.IEngine
 		///
 		/// <param name="fingerIndex">Index of the finger to be exported to a compact template.</param>
 		/// <param name="maxTemplateSize">Maximum size of the exported compact template.</param>
-		/// <exception cref="System.IEngine.IEngineException">
+		/// <exception cref="IEngineException">
 		/// This exception is thrown if the fingerprint is empty.<br>Platform: All</br>
 		/// If the maximum template size is smaller than the required size of the compact template.<br>Platform: All</br></exception>
 		///
