@@ -635,7 +635,7 @@ namespace UserManager.ViewModel
         public bool EnableUserModulePermission => Server.LoggedInUser.UserModulePermissionAvailable(_staff.UserModulePermission);
         public EntityBaseViewModel UserModulePermission
         {
-            get => ViewModelExtensions.Select(UserModulePermissions, (int?)_staff.UserModulePermission);
+            get => ViewModelExtensions.Select(UserModulePermissions, _staff.UserModulePermission);
             set
             {
                 if (value != null && ViewModelExtensions.PropertyChanged(_staff.UserModulePermission, value.Id))
@@ -649,7 +649,7 @@ namespace UserManager.ViewModel
         public bool EnableStaffModulePermission => DisplayStaffModulePermission && Server.LoggedInUser.StaffModulePermissionAvailable(_staff.StaffModulePermission);
         public EntityBaseViewModel StaffModulePermission
         {
-            get => ViewModelExtensions.Select(StaffModulePermissions, (int?)_staff.StaffModulePermission);
+            get => ViewModelExtensions.Select(StaffModulePermissions, _staff.StaffModulePermission);
             set
             {
                 if (value != null && ViewModelExtensions.PropertyChanged(_staff.StaffModulePermission, value.Id))
