@@ -92,7 +92,7 @@ namespace UserManager.ViewModel
         {
             return value.ToNotSetString("-");
         }
-        public static BitmapImage? LoadBitmapImage(this ViewModelBase v, byte[] imageData)
+        public static BitmapImage? LoadBitmapImage(this ViewModelBase viewModel, byte[] imageData)
         {
             if (imageData == null || imageData.Length == 0) return null;
             var image = new BitmapImage();
