@@ -16,8 +16,7 @@ namespace UserManager.ViewModel
 
         List<ConnectionDetails> LoadConnections()
         {
-            var connections = new List<ConnectionDetails>();
-            return connections;
+            return new List<ConnectionDetails>();
         }
 
         #region Properties
