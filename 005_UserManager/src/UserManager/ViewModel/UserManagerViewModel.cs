@@ -35,8 +35,7 @@ namespace UserManager.ViewModel
         {
             if (PerformSearchEventHandler != null)
             {
-                EventArgs e = new EventArgs();
-                PerformSearchEventHandler(this, e);
+                PerformSearchEventHandler(this, new EventArgs());
             }
         }
 
@@ -707,8 +706,7 @@ namespace UserManager.ViewModel
         {
             if (SelectedPersonChangedEventHandler != null)
             {
-                EventArgs e = new EventArgs();
-                SelectedPersonChangedEventHandler(this, e);
+                SelectedPersonChangedEventHandler(this, new EventArgs());
             }
         }
 
