@@ -26,8 +26,7 @@ namespace UserManager.ViewModel
             FilterEntities.Clear();
             foreach (var e in _entityType.LinkedEntities)
             {
-                var filter = new FilterEntityViewModel(_personType, _entityType, e);
-                FilterEntities.Add(filter);
+                FilterEntities.Add(new FilterEntityViewModel(_personType, _entityType, e));
             }
         }
         public bool Equals(EntityBase? obj)
