@@ -24,9 +24,9 @@ namespace UserManager.ViewModel
         public void ReloadFilterEntities()
         {
             FilterEntities.Clear();
-            foreach (var e in _entityType.LinkedEntities)
+            foreach (var entity in _entityType.LinkedEntities)
             {
-                FilterEntities.Add(new FilterEntityViewModel(_personType, _entityType, e));
+                FilterEntities.Add(new FilterEntityViewModel(_personType, _entityType, entity));
             }
         }
         public bool Equals(EntityBase? obj)
